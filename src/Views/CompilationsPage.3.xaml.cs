@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace Architect.MobileApp.Views
+{
+	public partial class CompilationsPage : ContentPage
+	{
+	}
+}

@@ -1,39 +1,10 @@
 using System.Collections.Generic;
-using Architect.MobileApp.Services;
-using Architect.MobileApp.Services.API;
-using Architect.MobileApp.Services.SyncService;
-using Architect.MobileApp.Views.PopUp;
-using Architect.MobileApp.Resources;
-using Architect.MobileApp.Services.DataBaseServices;
-using Architect.MobileApp.Services.DataBaseServices.Interface;
-using Architect.MobileApp.Services.TaskManager;
-using Architect.MobileApp.Views.Deffects;
-using Architect.MobileApp.Views.LocationMap;
-using Architect.MobileApp.Views.Login;
-using Architect.MobileApp.Views.MainMenu;
-using Architect.MobileApp.Views.Protocols;
-using Architect.MobileApp.Views.Report;
-using Architect.MobileApp.Views.Search;
-using Architect.MobileApp.Views.Settings;
-using Xamarin.Essentials;
 using Xamarin.Forms;
 
 namespace Architect.MobileApp
 {
     public partial class App : Application
     {
-        /// <summary>
-        /// Application root: registers the shared resource dictionary in code, then the AppCenter
-        /// service and localization, before any page can look up these keys.
-        /// </summary>
-        public App()
-        {
-            InitializeComponent();
-            AppCenterService.GenerateAppCenter();
-
-            SelectLanguage();
-        }
-
         /// <summary>
         /// Resources.Add throws on a duplicate key, so this method must run only once per
         /// application instance.
@@ -484,25 +455,5 @@ namespace Architect.MobileApp
             #endregion
         }
 
-        /// <summary>
-        /// Loads the localization resource manager with the app's string resources.
-        /// </summary>
-        private void SelectLanguage()
-        {
-            var localization = new LocalizationResourceManager();
-            localization.Init(Resource.ResourceManager);
-        }
-
-        protected override void OnStart()
-        {
-        }
-
-        protected override void OnSleep()
-        {
-        }
-
-        protected override void OnResume()
-        {
-        }
     }
 }

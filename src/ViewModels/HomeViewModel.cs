@@ -65,7 +65,7 @@ namespace Architect.MobileApp.ViewModels
             DailyBlocks = new ObservableRangeCollection<ExtensionBlock>();
             WeeklyBlocks = new ObservableRangeCollection<ExtensionBlock>();
             MonthlyBlocks = new ObservableRangeCollection<ExtensionBlock>();
-            Subscriptions = new ObservableRangeCollection<Models.Subscription>();
+            Subscriptions = new ObservableRangeCollection<Architect.MobileApp.Models.Subscription>();
 
             InitCommand = new Command(() => ExecuteInitCommand());
             DirectRefrehCommand = new Command(() => ExecuteDirectRefrehCommand());

@@ -41,7 +41,7 @@ namespace Architect.MobileApp.ViewModels
 
             // Push topic registration happens only when the user keeps push notifications on; the
             // preference defaults to true.
-            MessagingCenter.Subscribe<Xamarin.Forms.Application, Models.Subscription>(this, "AddSubscription", async (sender, subscription) =>
+            MessagingCenter.Subscribe<Xamarin.Forms.Application, Architect.MobileApp.Models.Subscription>(this, "AddSubscription", async (sender, subscription) =>
             {
                 MessagingCenter.Send(Xamarin.Forms.Application.Current, "RefreshSubscriptionsCount");
                 
@@ -55,7 +55,7 @@ namespace Architect.MobileApp.ViewModels
             // dropped, not queued.
             MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "RefreshSubscriptionsCount", (sender) => LoadSubscriptionsCommand.Execute(null));
 
-            MessagingCenter.Subscribe<Xamarin.Forms.Application, Models.Subscription>(this, "DeleteSubscription", async (sender, subscription) =>
+            MessagingCenter.Subscribe<Xamarin.Forms.Application, Architect.MobileApp.Models.Subscription>(this, "DeleteSubscription", async (sender, subscription) =>
             {
                 MessagingCenter.Send(Xamarin.Forms.Application.Current, "RefreshSubscriptionsCount");
 

@@ -59,8 +59,8 @@ namespace Architect.MobileApp.ViewModels
                     var isNeedEnable = await DialogService.ShowDialog(
                         "Включите уведомления",
                         "Узнавайте о новых опубликованных документах в разделах, на которые вы подписаны",
-                        okText: "OK",
-                        cancelText: "Не сейчас");
+                        accept: "OK",
+                        cancel: "Не сейчас");
                     // Subscribes after the settings page is opened whether or not permission was
                     // actually granted there. If no IAppSettingsHelper is registered, it
                     // subscribes without opening settings.

@@ -1,5 +1,4 @@
 using Architect.MobileApp.Models;
-using Architect.MobileApp.Models.Entities;
 using Architect.MobileApp.ViewModels;
 using Architect.MobileApp.Views.Shared;
 using Xamarin.Forms;

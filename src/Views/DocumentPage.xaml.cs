@@ -23,6 +23,8 @@ namespace Architect.MobileApp.Views
         public DocumentPage()
         {
             InitializeComponent();
+            ImagesCollection.ItemTemplate = ImageItemTemplate;
+            CompilationsCollection.ItemTemplate = NameItemTemplate;
             BindingContext = _viewModel;
             _viewModel.PropertyChanged += _viewModel_PropertyChanged;
         }

@@ -1,11 +1,11 @@
 using Architect.MobileApp.Services.Converters;
+using Architect.MobileApp.ViewModels;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         /// <summary>
@@ -26,12 +26,15 @@ namespace Architect.MobileApp.Views
         private void InitializeComponent()
         {
             HomePageView = this;
+            var nameScope = new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            ((Xamarin.Forms.Internals.INameScope)nameScope).RegisterName("HomePageView", this);
 
             Resources = new ResourceDictionary();
             Resources.Add("IntToBoolConverter", new IntToBoolConverter());
             Resources.Add("InverseBoolConverter", ((IMarkupExtension)new InverseBoolConverter()).ProvideValue(null));
-            Resources.Add("PeriodHeaderControlTemplate", new ControlTemplate(LoadPeriodHeaderTemplate));
-            Resources.Add("SubscriptioHeaderControlTemplate", new ControlTemplate(LoadSubscriptionHeaderTemplate));
+            Resources.Add("PeriodHeaderControlTemplate", new ControlTemplate(LoadDataTemplate));
+            Resources.Add("SubscriptioHeaderControlTemplate", new ControlTemplate(LoadHeaderItemTemplate));
 
             Title = "ОФИЦИАЛЬНОЕ ОПУБЛИКОВАНИЕ ПРАВОВЫХ АКТОВ";
 
@@ -45,22 +48,22 @@ namespace Architect.MobileApp.Views
             Shell.SetTitleView(this, titleLabel);
 
             TabView = new RadTabView();
-            TabView.SetValue(Layout.PaddingProperty, new Thickness(6));
+            TabView.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(6));
             TabView.SetOnAppTheme(VisualElement.BackgroundColorProperty, GetResource("DefaultBackPageColor"), GetResource("DarkBackPageColor"));
 
-            TodayBlocks = CreateBlocksView("DailyBlocks", new DataTemplate(LoadDailyBlockTemplate));
+            TodayBlocks = CreateBlocksView("DailyBlocks", CreateStatTemplate(PeriodType.Day));
             TabView.Items.Add(CreateTab("СЕГОДНЯ", "PeriodHeaderControlTemplate",
                 CreateRefreshView("IsRefreshingDailyBlocks", "RefreshDailyBlocksCommand", TodayBlocks, new Thickness(0, 10, 0, 0))));
 
-            WeeklyBlocks = CreateBlocksView("WeeklyBlocks", new DataTemplate(LoadWeeklyBlockTemplate));
+            WeeklyBlocks = CreateBlocksView("WeeklyBlocks", CreateWeekStatTemplate());
             TabView.Items.Add(CreateTab("НЕДЕЛЯ", "PeriodHeaderControlTemplate",
                 CreateRefreshView("IsRefreshingWeeklyBlocks", "RefreshWeeklyBlocksCommand", WeeklyBlocks, new Thickness(0, 10, 0, 0))));
 
-            MonthlyBlocks = CreateBlocksView("MonthlyBlocks", new DataTemplate(LoadMonthlyBlockTemplate));
+            MonthlyBlocks = CreateBlocksView("MonthlyBlocks", CreateMonthStatTemplate());
             TabView.Items.Add(CreateTab("МЕСЯЦ", "PeriodHeaderControlTemplate",
                 CreateRefreshView("IsRefreshingMonthlyBlocks", "RefreshMonthlyBlocksCommand", MonthlyBlocks, new Thickness(0))));
 
-            Subscriptions = CreateBlocksView("Subscriptions", new DataTemplate(LoadSubscriptionTemplate));
+            Subscriptions = CreateBlocksView("Subscriptions", new DataTemplate(new SubscriptionTemplate(this).LoadDataTemplate));
             var subscriptionsTab = CreateTab("ПОДПИСКИ", "SubscriptioHeaderControlTemplate",
                 CreateRefreshView("IsRefreshingSubscribtions", "RefreshSubscriptionsCommand", Subscriptions, new Thickness(0)));
             subscriptionsTab.SetBinding(TabViewItem.IsSelectedProperty, "IsSubscriptionActive", BindingMode.TwoWay);

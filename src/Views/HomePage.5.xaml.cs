@@ -1,15 +1,10 @@
 using Architect.MobileApp.Services;
-using Architect.MobileApp.Services.BackendCommunication;
-using Architect.MobileApp.Services.Database.DAL;
-using Architect.MobileApp.Services.Translator;
-using Architect.MobileApp.Support;
 using Architect.MobileApp.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         private object LoadHeaderItemTemplate()

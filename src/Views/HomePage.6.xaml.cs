@@ -1,18 +1,13 @@
 using Architect.MobileApp.Services.Converters;
-using Architect.MobileApp.Util;
 using Architect.MobileApp.ViewModels;
-using Architect.MobileApp.ViewModels.Shared;
 using Architect.MobileApp.Views.Shared;
 using System.Diagnostics.CodeAnalysis;
-using Telerik.XamarinForms.Primitives;
-using Xamarin.CommunityToolkit.UI.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
 	[SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Pending")]
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class HomePage : ContentPage
 	{
 		private DataTemplate CreateWeekStatTemplate()
@@ -34,7 +29,7 @@ namespace Architect.MobileApp.Views
 
 				var summary = new BlockElementWithStat();
 				summary.SetBinding(BindingContextProperty, ".");
-				summary.SetValue(BlockElementWithStat.PeriodTypeProperty, periodType);
+				summary.SetValue(BlockElementWithStat.PeriodTypeProperty, (int)periodType);
 				summary.Margin = new Thickness(0, 3, 0, 3);
 				// The summary shows only when IsHasChildren is false, and the children panel only
 				// when it is true, so exactly one of the two is visible for any bound item.
@@ -57,7 +52,7 @@ namespace Architect.MobileApp.Views
 		{
 			var stat = new BlockElementWithStat();
 			stat.SetBinding(BindingContextProperty, path);
-			stat.SetValue(BlockElementWithStat.PeriodTypeProperty, periodType);
+			stat.SetValue(BlockElementWithStat.PeriodTypeProperty, (int)periodType);
 			stat.Margin = new Thickness(0, 3, 0, 3);
 			return stat;
 		}

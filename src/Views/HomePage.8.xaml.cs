@@ -3,6 +3,12 @@ namespace Architect.MobileApp.Views {
 
     public partial class HomePage : ContentPage {
         private sealed partial class SubscriptionTemplate {
+            private readonly HomePage root;
+
+            internal SubscriptionTemplate(HomePage root) {
+                this.root = root;
+            }
+
             internal object LoadDataTemplate() {
                 // The grid has one auto-height row and three columns: the name takes the remaining
                 // width, then a 56-unit badge column, then a 32-unit icon column. The badge's

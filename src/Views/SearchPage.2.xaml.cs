@@ -3,15 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
-    [QueryProperty("Search", "search")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchPage : ContentPage
     {
-        public SearchPage ()
-        {
-            InitializeComponent ();
-        }
-
         private DataTemplate CreateNameItemTemplate()
         {
             return new DataTemplate(() =>

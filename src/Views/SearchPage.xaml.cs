@@ -24,6 +24,8 @@ namespace Architect.MobileApp.Views
 
         public SearchPage() {
             InitializeComponent();
+            AuthoritiesCollection.ItemTemplate = CreateNameItemTemplate();
+            DocumentTypesCollection.ItemTemplate = CreateNameItemTemplate();
 
             // Must follow InitializeComponent, because the toolbar items copy icon sources from
             // elements named in the XAML.
@@ -33,6 +35,8 @@ namespace Architect.MobileApp.Views
         }
         public SearchPage(SearchViewModel viewModel) {
             InitializeComponent();
+            AuthoritiesCollection.ItemTemplate = CreateNameItemTemplate();
+            DocumentTypesCollection.ItemTemplate = CreateNameItemTemplate();
 
             AddToolbarItems();
 

@@ -1,11 +1,7 @@
-using Architect.MobileApp.ViewModel;
 using Architect.MobileApp.ViewModels;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Architect.MobileApp.Extensions;
-using Architect.MobileApp.Abstractions;
-using Architect.MobileApp.Enumerables;
 using Architect.MobileApp.Models;
 using System;
 using Architect.MobileApp.Controls;
@@ -13,14 +9,12 @@ using Architect.MobileApp.Services.Converters;
 
 namespace Architect.MobileApp.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
-    [QueryProperty(nameof(Search), "search")]
     public partial class SearchResultPage : ContentPage
     {
-        public SearchResultPage()
-        {
-            InitializeComponent();
-        }
+        private StackLayout TitleStack;
+        private Image FavoriteBtn;
+        private Image SaveSearchBtn;
+        private CollectionView DocumentsCollection;
 
         /// <summary>
         /// Builds the whole page in code. Every binding path resolves against the page's
@@ -35,7 +29,7 @@ namespace Architect.MobileApp.Views
                 { "StringToBoolConverter", stringToBoolConverter },
                 { "InverseBoolConverter", inverseBoolConverter }
             };
-            SetBinding(TitleProperty, "Title");
+            this.SetBinding(TitleProperty, "Title");
 
             TitleStack = new StackLayout { Style = (Style)FindResource("TitleStack") };
             var titleLabel = new Label
@@ -118,6 +112,7 @@ namespace Architect.MobileApp.Views
             refreshView.SetBinding(RefreshView.CommandProperty, "RefreshDocumentsCommand");
 
             DocumentsCollection = new CollectionView();
+            DocumentsCollection.ItemTemplate = DocumentTemplate;
             DocumentsCollection.SetBinding(ItemsView.ItemsSourceProperty, "Documents");
             // AppendDocumentsCommand fires once five or fewer items remain below the last visible
             // one. For example, with 20 loaded items it fires when item 15 scrolls into view.
@@ -217,6 +212,7 @@ namespace Architect.MobileApp.Views
             dialogStack.Children.Add(headerLabel);
 
             var compilationsCollection = new CollectionView();
+            compilationsCollection.ItemTemplate = NameTemplate;
             compilationsCollection.SetBinding(ItemsView.ItemsSourceProperty, "Compilations");
             // Two-way binding so taps in the multi-select list update SelectedCompilations.
             // ChangeCompilationsControlTextCommand then runs on every selection change.

@@ -8,8 +8,6 @@ using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
-    [QueryProperty(nameof(Search), "search")]
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SearchResultPage : ContentPage
     {
         private DataTemplate DocumentTemplate => new DataTemplate(() =>

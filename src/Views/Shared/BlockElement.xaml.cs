@@ -1,5 +1,4 @@
 using Architect.MobileApp.Models;
-using Architect.MobileApp.Views.Blocks;
 using Newtonsoft.Json;
 using System;
 using Xamarin.Forms;

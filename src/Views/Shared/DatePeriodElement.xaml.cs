@@ -3,7 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Architect.MobileApp.ViewModels;
-using Architect.MobileApp.Extensions;
 
 namespace Architect.MobileApp.Views.Shared
 {

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace Architect.MobileApp.Views
-{
-	public partial class CompilationsPage : ContentPage
-	{
-	}
-}

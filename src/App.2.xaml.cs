@@ -257,8 +257,8 @@ namespace Architect.MobileApp
             {
                 Platforms =
                 {
-                    new On { Platform = new List<string> { "Android", "iOS" }, Value = Color.White },
-                    new On { Platform = new List<string> { "UWP" }, Value = Color.White }
+                    new On { Platform = new List<string> { "Android", "iOS" }, Value = "White" },
+                    new On { Platform = new List<string> { "UWP" }, Value = "White" }
                 }
             });
             #endregion Icons

@@ -82,7 +82,7 @@ namespace Architect.MobileApp.Views {
                 Grid.SetRow(unsubscribeImage, 0);
                 Grid.SetColumn(unsubscribeImage, 2);
                 var icon = new FontImageSource {
-                    Glyph = (string)FindResource("NotificationsOffIcon"),
+                    Glyph = (OnPlatform<string>)FindResource("NotificationsOffIcon"),
                     Color = (Color)FindResource("NavigationPrimary"),
                     Size = 32d
                 };

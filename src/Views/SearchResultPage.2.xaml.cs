@@ -80,9 +80,9 @@ namespace Architect.MobileApp.Views
             // The font family is a dynamic resource and follows later changes to
             // "IconsFontFamily". Glyph, colour and size are read once, when the icon is created.
             iconSource.SetDynamicResource(FontImageSource.FontFamilyProperty, "IconsFontFamily");
-            iconSource.Glyph = (string)FindResource(glyphKey);
-            iconSource.Color = (Color)FindResource("ToolbarIconColor");
-            iconSource.Size = (double)FindResource("MainIconSize");
+            iconSource.Glyph = (OnPlatform<string>)FindResource(glyphKey);
+            iconSource.Color = (OnPlatform<Color>)FindResource("ToolbarIconColor");
+            iconSource.Size = (OnPlatform<double>)FindResource("MainIconSize");
             icon.Source = iconSource;
             return icon;
         }

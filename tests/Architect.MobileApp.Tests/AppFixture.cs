@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Architect.MobileApp.Views;
+using PhonePlatform;
+using Xunit;
+
+// Xamarin.Forms keeps Application.Current, DependencyService and MessagingCenter in statics, so
+// the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Architect.MobileApp.Tests
+{
+    /// <summary>
+    /// The tests that run the app. A test class joins with [Collection(AppCollection.Name)] and
+    /// takes an <see cref="AppFixture"/> in its constructor.
+    /// </summary>
+    [CollectionDefinition(Name)]
+    public class AppCollection : ICollectionFixture<AppFixture>
+    {
+        /// <summary>
+        /// The collection's name.
+        /// </summary>
+        public const string Name = "App";
+    }
+
+    /// <summary>
+    /// Starts the portal API stand-in once for the whole collection (HttpClient's proxy points at
+    /// it, so the app's connectors reach it under their own addresses) and starts the app on the
+    /// phone platform stand-in, each time on its own temporary data folder.
+    /// </summary>
+    /// <example>
+    /// <code>
+    /// using Phone phone = await _app.StartAppAsync();
+    /// var home = (HomePage)phone.Screen;
+    /// Element row = await phone.WaitFor(() => phone.FindByText(home, "Президент"));
+    /// await phone.Tap((View)row);
+    /// BlockPage block = await phone.WaitForScreen&lt;BlockPage&gt;();
+    /// </code>
+    /// </example>
+    public sealed class AppFixture : IAsyncLifetime
+    {
+        private readonly string _dataRoot = Path.Combine(Path.GetTempPath(), "architect-tests-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// The portal API stand-in.
+        /// </summary>
+        public PortalApiServer Server { get; private set; }
+
+        /// <summary>
+        /// Starts the portal API stand-in.
+        /// </summary>
+        public async Task InitializeAsync()
+        {
+            Server = await PortalApiServer.StartAsync();
+        }
+
+        /// <summary>
+        /// Stops the portal API stand-in and deletes the data folders.
+        /// </summary>
+        public Task DisposeAsync()
+        {
+            Server?.Dispose();
+            if (Directory.Exists(_dataRoot))
+            {
+                Directory.Delete(_dataRoot, true);
+            }
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// A new, empty local data folder (deleted when the collection ends).
+        /// </summary>
+        public string NewDataFolder()
+        {
+            return Path.Combine(_dataRoot, Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// Starts the app on a new phone whose local data folder (database, preferences, log) is
+        /// <paramref name="dataFolder"/>, a new empty one when null, and waits until the splash
+        /// screen has done its work and the Home page is on the screen. <paramref name="setUp"/>
+        /// changes the phone before the start (RuntimePlatform, Idiom, NotificationsAllowed,
+        /// OpenFromNotification). Dispose the phone at the end of the test.
+        /// </summary>
+        public async Task<Phone> StartAppAsync(string dataFolder = null, Action<Phone> setUp = null)
+        {
+            var phone = new Phone(dataFolder ?? NewDataFolder());
+            try
+            {
+                setUp?.Invoke(phone);
+                await phone.StartApp();
+                await phone.WaitForScreen<HomePage>(TimeSpan.FromSeconds(30));
+                return phone;
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
+        }
+    }
+}

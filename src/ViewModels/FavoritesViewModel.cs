@@ -37,6 +37,7 @@ namespace Architect.MobileApp.ViewModels
         /// </summary>
         private async Task ExecuteLoadFavoritesCommand()
         {
+            IsBusy = true;
             Favorites.Clear();
 
             List<Favorite> favorites = new List<Favorite>();
@@ -50,6 +51,7 @@ namespace Architect.MobileApp.ViewModels
             // Adds everything in one range call, so the list is notified once rather than once per
             // item.
             Favorites.AddRange(favorites, NotifyCollectionChangedAction.Add);
+            IsBusy = false;
         }
 
         public FavoritesViewModel()

@@ -177,6 +177,7 @@ namespace Architect.MobileApp.Tests
             await AddFavorite("0001202612170004", "О Совете", codes);
             await phone.Run(() => ((IListViewController)phone.FindByName<ListView>(favoritesPage, "ItemsListView")).SendRefreshing());
             await phone.WaitUntil(() => viewModel.Favorites.Count == 3);
+            Assert.False(await phone.Run(() => phone.FindByName<ListView>(favoritesPage, "ItemsListView").IsRefreshing));
 
             await phone.Select(phone.FindByName<ListView>(favoritesPage, "ItemsListView"), viewModel.Favorites[1]);
             DocumentPage document = await phone.WaitForScreen<DocumentPage>();

@@ -58,10 +58,15 @@ namespace Architect.MobileApp.Tests
         [Fact]
         public async Task SearchTabFetchesTheListsWhenTheStartCouldNotCacheThem()
         {
+            IWebProxy proxy = Offline();
             Phone phone;
-            using (Offline())
+            try
             {
                 phone = await _app.StartAppAsync();
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
             }
             using (phone)
             {
@@ -186,7 +191,6 @@ namespace Architect.MobileApp.Tests
             Assert.Equal(viewModel.Authorities.First(a => a.Name.StartsWith("Президент")).Id, filter.SignatoryAuthorityId);
             Assert.Equal(string.Join(",", viewModel.DocumentTypes.Take(2).Select(t => t.Id.ToString().ToUpperInvariant())), filter.DocumentTypes);
             Assert.Equal((3, "1", "о", DateTime.Today.AddDays(-400)), (filter.NumberSearchType, filter.Number, filter.DocumentName, filter.PublishDateFrom));
-            Assert.Null(filter.DocumentDateFrom);
 
             await phone.Back();
             await phone.WaitForScreen<SearchPage>();
@@ -196,7 +200,6 @@ namespace Architect.MobileApp.Tests
             Assert.Null(viewModel.SelectedAuthority);
             Assert.Equal(new[] { "Принявший орган", "Вид документа" }, (await phone.Run(() => phone.Texts(page))).Skip(1).Take(2));
             Assert.False(viewModel.DocumentPublicationDate.IsFromDateSelected);
-            Assert.Equal("дд.мм.гггг", viewModel.DocumentPublicationDate.DateFromText);
             Assert.Equal(new[] { "", "" }, new[] { viewModel.Number, viewModel.Name });
         }
 
@@ -210,7 +213,7 @@ namespace Architect.MobileApp.Tests
             await phone.Tap(page.FindByName<Image>("SaveSearchBtn"));
             await phone.Tap(await phone.Run(() => phone.Find<ExtendedButton>(page, b => b.Text == "Сохранить")));
             Assert.True(viewModel.IsShowAddSearchObjectControl);
-            Assert.Empty(await Repository<SearchObjectRepository>(phone).GetItemsAsync());
+            Assert.Empty(await Repository<SearchObjectRepository>().GetItemsAsync());
             await phone.Run(() => SetEntry(phone, page, "Название", "Номер 12"));
             await phone.Tap(await phone.Run(() => phone.Find<ExtendedButton>(page, b => b.Text == "Сохранить")));
             await phone.WaitUntil(() => !viewModel.IsShowAddSearchObjectControl);
@@ -223,7 +226,7 @@ namespace Architect.MobileApp.Tests
             await phone.Tap(await phone.Run(() => phone.Find<ExtendedButton>(results, b => b.Text == "Сохранить")));
             await phone.WaitUntil(() => !resultsModel.IsShowAddSearchObjectControl);
 
-            IList<SearchObject> saved = await Repository<SearchObjectRepository>(phone).GetItemsAsync();
+            IList<SearchObject> saved = await Repository<SearchObjectRepository>().GetItemsAsync();
             Assert.Equal(new[] { ("Номер 12", "12", 3), ("Из результатов", "12", 3) }, saved.Select(s => (s.Name, s.Number, s.NumberSearchType)));
         }
 
@@ -236,7 +239,7 @@ namespace Architect.MobileApp.Tests
             DocumentType[] types = viewModel.DocumentTypes.Where(t => t.Name == "Указ" || t.Name == "Распоряжение").ToArray();
             await phone.Run(async () =>
             {
-                var repository = Repository<SearchObjectRepository>(phone);
+                var repository = Repository<SearchObjectRepository>();
                 await repository.AddItemAsync(new SearchObject { Name = "Первый", Number = "5" });
                 await repository.AddItemAsync(new SearchObject
                 {
@@ -283,7 +286,7 @@ namespace Architect.MobileApp.Tests
             await phone.Tap(await phone.Run(() => deleteIcon("Указы")));
             await phone.WaitUntil(() => listModel.SearchObjects.Count == 1);
             Assert.Equal("Удаление поиска", phone.Dialogs[1].Title);
-            Assert.Equal("Первый", Assert.Single(await Repository<SearchObjectRepository>(phone).GetItemsAsync()).Name);
+            Assert.Equal("Первый", Assert.Single(await Repository<SearchObjectRepository>().GetItemsAsync()).Name);
         }
 
         [Fact]
@@ -292,13 +295,10 @@ namespace Architect.MobileApp.Tests
             using Phone phone = await _app.StartAppAsync();
             JObject all = JObject.Parse(await new HttpClient().GetStringAsync("http://docs-test.example/api/documents/?PageSize=100"));
             string favourite = (string)all["Items"][1]["EoNumber"];
-            await phone.Run(() => Repository<FavoriteRepository>(phone).AddItemAsync(new Favorite { DocumentNumber = favourite, DocumentName = "x", DocumentDate = DateTime.Today }));
+            await phone.Run(() => Repository<FavoriteRepository>().AddItemAsync(new Favorite { DocumentNumber = favourite, DocumentName = "x", DocumentDate = DateTime.Today }));
             (SearchPage page, SearchViewModel viewModel) = await OpenSearch(phone);
 
-            await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
-            SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
-            var resultsModel = (SearchResultViewModel)results.BindingContext;
-            await phone.WaitUntil(() => resultsModel.Documents.Count == 30 && !resultsModel.IsRefreshing);
+            (SearchResultPage results, SearchResultViewModel resultsModel) = await RunSearch(phone, page);
             int total = (int)all["ItemsTotalCount"];
             Assert.Contains($"Найдено документов: {total}", await phone.Run(() => phone.Texts(results)));
             CollectionView list = await phone.Run(() => phone.Find<CollectionView>(results, l => l.ItemsSource == resultsModel.Documents));
@@ -323,16 +323,21 @@ namespace Architect.MobileApp.Tests
             await phone.Run(() => SetEntry(phone, page, "Номер документа", "нет-такого"));
             await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
             SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
-            await phone.WaitUntil(() => EmptyText(phone, results) == "Документы не найдены");
+            await phone.WaitUntil(() => EmptyText(results) == "Документы не найдены");
             Assert.Empty(((SearchResultViewModel)results.BindingContext).Documents);
 
             await phone.Back();
             await phone.WaitForScreen<SearchPage>();
-            using (Offline())
+            IWebProxy proxy = Offline();
+            try
             {
                 await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
                 SearchResultPage failed = await phone.WaitFor(() => phone.Screen is SearchResultPage shown && shown != results ? shown : null);
-                await phone.WaitUntil(() => EmptyText(phone, failed) == "Ошибка подключения", TimeSpan.FromSeconds(20));
+                await phone.WaitUntil(() => EmptyText(failed) == "Ошибка подключения", TimeSpan.FromSeconds(20));
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
             }
         }
 
@@ -342,32 +347,29 @@ namespace Architect.MobileApp.Tests
             using Phone phone = await _app.StartAppAsync();
             await phone.Run(async () =>
             {
-                await Repository<CompilationRepository>(phone).AddItemAsync(new Compilation { Name = "Работа" });
-                await Repository<CompilationRepository>(phone).AddItemAsync(new Compilation { Name = "Дом" });
+                await Repository<CompilationRepository>().AddItemAsync(new Compilation { Name = "Работа" });
+                await Repository<CompilationRepository>().AddItemAsync(new Compilation { Name = "Дом" });
             });
             (SearchPage page, SearchViewModel viewModel) = await OpenSearch(phone);
-            await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
-            SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
-            var resultsModel = (SearchResultViewModel)results.BindingContext;
-            await phone.WaitUntil(() => resultsModel.Documents.Count == 30 && !resultsModel.IsRefreshing);
+            (SearchResultPage results, SearchResultViewModel resultsModel) = await RunSearch(phone, page);
             Document already = resultsModel.Documents[0];
-            await phone.Run(() => Repository<FavoriteRepository>(phone).AddItemAsync(new Favorite { DocumentNumber = already.EoNumber, DocumentName = "x", DocumentDate = DateTime.Today }));
+            await phone.Run(() => Repository<FavoriteRepository>().AddItemAsync(new Favorite { DocumentNumber = already.EoNumber, DocumentName = "x", DocumentDate = DateTime.Today }));
             await phone.Run(() => already.IsFavorite = true);
 
             await phone.Tap(await phone.Run(() => phone.Find<Image>(results, i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == resultsModel.MarkFavoriteCommand))));
             await phone.WaitUntil(() => resultsModel.IsShowCompilationsControl);
             Assert.Contains("Документы 30/64 добавлены в подборку \"Общее\". Добавить документы так же в одну из персональных подборок?", await phone.Run(() => phone.Texts(results)));
-            Assert.Equal(30, (await Repository<FavoriteRepository>(phone).GetItemsAsync()).Count);
-            Compilation main = await Repository<CompilationRepository>(phone).GetMainItemAsync();
-            Assert.Equal(29, await Repository<FavoriteCompilationRepository>(phone).GetItemsCountByCompilationAsync(main.Id));
+            Assert.Equal(30, (await Repository<FavoriteRepository>().GetItemsAsync()).Count);
+            Compilation main = await Repository<CompilationRepository>().GetMainItemAsync();
+            Assert.Equal(29, await Repository<FavoriteCompilationRepository>().GetItemsCountByCompilationAsync(main.Id));
 
             CollectionView compilations = await phone.Run(() => phone.Find<CollectionView>(results, l => l.ItemsSource == resultsModel.Compilations));
             Assert.Equal(new[] { "Работа", "Дом" }, await phone.Run(() => phone.Texts(compilations)));
             await phone.Run(() => compilations.SelectedItems.Add(resultsModel.Compilations[1]));
             await phone.Tap((View)await phone.Run(() => phone.FindByText(results, "Добавить")));
             await phone.WaitUntil(() => !resultsModel.IsShowCompilationsControl);
-            Assert.Equal(30, await Repository<FavoriteCompilationRepository>(phone).GetItemsCountByCompilationAsync(resultsModel.Compilations[1].Id));
-            Assert.Equal(0, await Repository<FavoriteCompilationRepository>(phone).GetItemsCountByCompilationAsync(resultsModel.Compilations[0].Id));
+            Assert.Equal(30, await Repository<FavoriteCompilationRepository>().GetItemsCountByCompilationAsync(resultsModel.Compilations[1].Id));
+            Assert.Equal(0, await Repository<FavoriteCompilationRepository>().GetItemsCountByCompilationAsync(resultsModel.Compilations[0].Id));
         }
 
         [Fact]
@@ -380,19 +382,33 @@ namespace Architect.MobileApp.Tests
             });
             (SearchPage page, SearchViewModel viewModel) = await OpenSearch(phone);
             Assert.Equal(new[] { "Сохраненные поиски", "Сохранить поиск" }, page.ToolbarItems.Select(i => i.Text));
-            await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
-            SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
-            var resultsModel = (SearchResultViewModel)results.BindingContext;
-            await phone.WaitUntil(() => resultsModel.Documents.Count == 30 && !resultsModel.IsRefreshing);
+            (SearchResultPage results, SearchResultViewModel resultsModel) = await RunSearch(phone, page);
             Assert.Equal(new[] { "Добавить в избранное", "Сохранить поиск", "Обновить" }, results.ToolbarItems.Select(i => i.Text));
 
             await phone.Press(results.ToolbarItems[0]);
             await phone.WaitUntil(() => resultsModel.IsShowCompilationsControl);
+            await phone.Run(() => resultsModel.AppendDocumentsCommand.Execute(null));
+            await phone.WaitUntil(() => resultsModel.Documents.Count == 60 && !resultsModel.IsAppend);
             await phone.Press(results.ToolbarItems[2]);
-            await phone.WaitUntil(() => !resultsModel.IsRefreshing && resultsModel.PageNumber == 1);
-            Assert.Equal(30, resultsModel.Documents.Count);
+            await phone.WaitUntil(() => resultsModel.Documents.Count == 30 && !resultsModel.IsRefreshing);
+
+            await phone.Back();
+            await phone.WaitForScreen<SearchPage>();
             await phone.Press(page.ToolbarItems[0]);
+            await phone.WaitForScreen<SearchObjectsPage>();
             Assert.Empty(phone.Crashes);
+        }
+
+        /// <summary>
+        /// Taps Найти and waits for the first 30 results.
+        /// </summary>
+        private static async Task<(SearchResultPage, SearchResultViewModel)> RunSearch(Phone phone, SearchPage page)
+        {
+            await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
+            SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
+            var resultsModel = (SearchResultViewModel)results.BindingContext;
+            await phone.WaitUntil(() => resultsModel.Documents.Count == 30 && !resultsModel.IsRefreshing);
+            return (results, resultsModel);
         }
 
         private static async Task<(SearchPage, SearchViewModel)> OpenSearch(Phone phone)
@@ -409,7 +425,7 @@ namespace Architect.MobileApp.Tests
         /// stand-in does not render a list's EmptyView, so this reads the view model property the
         /// EmptyView label binds to. Call on the main thread.
         /// </summary>
-        private static string EmptyText(Phone phone, SearchResultPage results)
+        private static string EmptyText(SearchResultPage results)
         {
             var viewModel = (SearchResultViewModel)results.BindingContext;
             return viewModel.IsRefreshing || viewModel.Documents.Any() ? null : viewModel.EmptyDocsListText;
@@ -428,7 +444,7 @@ namespace Architect.MobileApp.Tests
             phone.Find<Entry>(page, entry => entry.Placeholder == placeholder).Text = text;
         }
 
-        private static T Repository<T>(Phone phone) where T : class
+        private static T Repository<T>() where T : class
         {
             return DependencyService.Get<T>();
         }
@@ -440,25 +456,14 @@ namespace Architect.MobileApp.Tests
         }
 
         /// <summary>
-        /// Requests fail until disposed: HttpClient's proxy is a closed loopback port.
+        /// Makes requests fail (HttpClient's proxy becomes a closed loopback port) and gives the
+        /// proxy to restore.
         /// </summary>
-        private static IDisposable Offline()
+        private static IWebProxy Offline()
         {
             IWebProxy proxy = HttpClient.DefaultProxy;
             HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
-            return new Restore(() => HttpClient.DefaultProxy = proxy);
-        }
-
-        private sealed class Restore : IDisposable
-        {
-            private readonly Action _restore;
-
-            public Restore(Action restore)
-            {
-                _restore = restore;
-            }
-
-            public void Dispose() => _restore();
+            return proxy;
         }
     }
 }

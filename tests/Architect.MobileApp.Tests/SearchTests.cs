@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using Architect.MobileApp.Controls;
 using Architect.MobileApp.Models;
 using Architect.MobileApp.Services.Repositories;
@@ -221,7 +222,7 @@ namespace Architect.MobileApp.Tests
             await phone.Tap((View)await phone.Run(() => phone.FindByText(page, "Найти")));
             SearchResultPage results = await phone.WaitForScreen<SearchResultPage>();
             var resultsModel = (SearchResultViewModel)results.BindingContext;
-            await phone.Tap(await phone.Run(() => phone.Find<Image>(results, i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == resultsModel.ShowAddSearchObjectControlCommand))));
+            await phone.Tap(await phone.Run(() => TitleIcon(phone, results, resultsModel.ShowAddSearchObjectControlCommand)));
             await phone.Run(() => SetEntry(phone, results, "Название", "Из результатов"));
             await phone.Tap(await phone.Run(() => phone.Find<ExtendedButton>(results, b => b.Text == "Сохранить")));
             await phone.WaitUntil(() => !resultsModel.IsShowAddSearchObjectControl);
@@ -356,7 +357,7 @@ namespace Architect.MobileApp.Tests
             await phone.Run(() => Repository<FavoriteRepository>().AddItemAsync(new Favorite { DocumentNumber = already.EoNumber, DocumentName = "x", DocumentDate = DateTime.Today }));
             await phone.Run(() => already.IsFavorite = true);
 
-            await phone.Tap(await phone.Run(() => phone.Find<Image>(results, i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == resultsModel.MarkFavoriteCommand))));
+            await phone.Tap(await phone.Run(() => TitleIcon(phone, results, resultsModel.MarkFavoriteCommand)));
             await phone.WaitUntil(() => resultsModel.IsShowCompilationsControl);
             Assert.Contains("Документы 30/64 добавлены в подборку \"Общее\". Добавить документы так же в одну из персональных подборок?", await phone.Run(() => phone.Texts(results)));
             Assert.Equal(30, (await Repository<FavoriteRepository>().GetItemsAsync()).Count);
@@ -420,15 +421,17 @@ namespace Architect.MobileApp.Tests
             return (page, viewModel);
         }
 
-        /// <summary>
-        /// The text the results list shows while it is empty, once the load has ended. The phone
-        /// stand-in does not render a list's EmptyView, so this reads the view model property the
-        /// EmptyView label binds to. Call on the main thread.
-        /// </summary>
+        // What the empty results list shows once loaded: the phone stand-in renders no EmptyView,
+        // so this reads the property its label binds to.
         private static string EmptyText(SearchResultPage results)
         {
             var viewModel = (SearchResultViewModel)results.BindingContext;
             return viewModel.IsRefreshing || viewModel.Documents.Any() ? null : viewModel.EmptyDocsListText;
+        }
+
+        private static Image TitleIcon(Phone phone, Page page, ICommand command)
+        {
+            return phone.Find<Image>(page, i => i.GestureRecognizers.OfType<TapGestureRecognizer>().Any(t => t.Command == command));
         }
 
         private static List<DatePeriodElement> Periods(Phone phone, Page page)

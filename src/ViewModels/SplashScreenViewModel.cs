@@ -80,7 +80,7 @@ namespace Architect.MobileApp.ViewModels
             ChangeOrientationCommand = new Command<bool>((bool isVerticalOrientation) => { ExecuteChangeOrientationCommand(isVerticalOrientation); });
 
             // Shows the push-channel error dialog when ErrorService sends
-            // "NotificationChannelError" while this view model is alive.
+            // "NotificationChannelError" while the splash screen is shown.
             MessagingCenter.Subscribe<Application>(this, "NotificationChannelError", async (sender) =>
             {
                 await DependencyService.Get<DialogService>().ShowDialog("Ошибка", "Невозможно установить соединение с каналом push уведомлений. Попробуйте перезагрузить приложение.", "OK");

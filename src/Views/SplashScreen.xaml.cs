@@ -42,6 +42,9 @@ namespace Architect.MobileApp.Views {
 
 			await _viewModel.InitApplication();
 
+			// From here MainViewModel shows the push-channel error, so it is shown once.
+			MessagingCenter.Unsubscribe<Application>( _viewModel, "NotificationChannelError" );
+
 			// The main page replaces this one only after initialisation finishes, so the splash
 			// stays visible until then.
 			Application.Current.MainPage = new MainPage();

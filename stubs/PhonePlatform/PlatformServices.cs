@@ -113,9 +113,12 @@ namespace PhonePlatform
             }
         }
 
+        /// <summary>
+        /// The app's isolated storage: a folder in the local data folder.
+        /// </summary>
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotImplementedException();
+            return new IsolatedStorage(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "IsolatedStorage"));
         }
 
         /// <summary>

@@ -1,8 +1,9 @@
 // Stands in for the phone platform (Forms.Init and a platform head): the screen. As the head's
 // renderers do, it shows the app's main page and, for a Shell, the page of the current tab
-// (created through IShellContentController.GetOrCreateContent) or the page pushed on top: a page
-// shown is platform-enabled, gets the screen's size and Appearing; the page it replaces gets
-// Disappearing.
+// (created through IShellContentController.GetOrCreateContent) or the page pushed on top, modal
+// pages included: a page shown is platform-enabled, gets the screen's size and Appearing; the page
+// it replaces gets Disappearing.
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -108,8 +109,8 @@ namespace PhonePlatform
         }
 
         /// <summary>
-        /// Shows the page the Shell is at: the top of the current tab's navigation stack, or the
-        /// tab's own page, created here as the platform does.
+        /// Shows the page the Shell is at: the top modal page, the top of the current tab's
+        /// navigation stack, or the tab's own page, created here as the platform does.
         /// </summary>
         private void ShowShellPage(Shell shell)
         {
@@ -119,7 +120,8 @@ namespace PhonePlatform
                 return;
             }
             Page root = ((IShellContentController)section.CurrentItem).GetOrCreateContent();
-            Page page = section.Stack.Count > 1 ? section.Stack[section.Stack.Count - 1] : root;
+            IReadOnlyList<Page> modal = shell.Navigation.ModalStack;
+            Page page = modal.Count > 0 ? modal[modal.Count - 1] : section.Stack.Count > 1 ? section.Stack[section.Stack.Count - 1] : root;
             if (page == _screen)
             {
                 return;

@@ -91,6 +91,7 @@ namespace Architect.MobileApp.Views
 
         void AddToolbarItems()
         {
+            ToolbarItems.Clear();
             var favoriteItem = new ToolbarItem
             {
                 Priority = 0,

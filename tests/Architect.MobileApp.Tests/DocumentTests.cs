@@ -253,6 +253,12 @@ namespace Architect.MobileApp.Tests
             Assert.False(model.IsFavoriteDocument);
             Assert.Equal("Добавить в избранное", model.FavoriteText);
             Assert.Equal("\ue83a", ((FontImageSource)Star(page).Source).Glyph);
+
+            // Starred again, the earlier picks are gone.
+            await phone.Tap(Star(page));
+            await phone.WaitUntil(() => model.IsShowCompilationsControl);
+            Assert.Empty(page.FindByName<CollectionView>("CompilationsCollection").SelectedItems);
+            Assert.Equal("Не добавлять", model.CompilationsControlButtonText);
             Assert.Empty(phone.Crashes);
         }
 
@@ -300,6 +306,8 @@ namespace Architect.MobileApp.Tests
             Assert.Equal(model.Document.ComplexName, await Clipboard.GetTextAsync());
             CollectionView images = page.FindByName<CollectionView>("ImagesCollection");
             await phone.Tap(await phone.Run(() => ((ContentView)phone.Rows(images)[0]).Content));
+            await Task.Delay(300);
+            Assert.Same(page, phone.Screen);
 
             // The text page and back: the toolbar is built again for the new check.
             await phone.Press(page.ToolbarItems[2]);

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
@@ -190,6 +191,188 @@ namespace Architect.MobileApp.Tests
             await phone.WaitUntil(() => !phone.SubscribedTopics.Any());
         }
 
+        [Fact]
+        public async Task CategoriesListAllDocumentsFirstOpenACategoryAndSubscribeTheBlock()
+        {
+            using Phone phone = await _app.StartAppAsync();
+            SubBlocksPage subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
+            await phone.Tap(await phone.Run(() => (View)phone.FindByText(phone.Find<CollectionView>(subBlocks), "ФНС России")));
+            CategoriesPage page = await phone.WaitForScreen<CategoriesPage>();
+            var viewModel = (CategoriesViewModel)page.BindingContext;
+            await phone.WaitUntil(() => viewModel.Categories.Count > 1 && !viewModel.IsBusy);
+
+            List<Category> categories = await Get<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
+            Assert.Equal(new[] { "Все документы" }.Concat(categories.Select(category => category.Name)),
+                await phone.Run(() => phone.Texts(phone.Find<ListView>(page))));
+
+            // Subscribing the block; a second tap while the first is still saving is ignored.
+            Image bell = await phone.Run(() => phone.Find<Image>(page));
+            await phone.Run(() =>
+            {
+                bell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+                bell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            });
+            await phone.WaitUntil(() => viewModel.SubscriptionText == "Отписаться" && !viewModel.IsBusy);
+            Subscription subscription = Assert.Single(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
+            Assert.Equal(("fns", null, "ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
+            Assert.Equal(new string(Services.Helpers.IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
+            await phone.Tap(bell);
+            await phone.WaitUntil(() => viewModel.SubscriptionText == "Подписаться" && !viewModel.IsBusy);
+            Assert.Empty(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
+
+            Category second = categories[1];
+            await phone.Select(await phone.Run(() => phone.Find<ListView>(page)), viewModel.Categories.Single(category => category.Code == second.Code));
+            BlockPage documents = await phone.WaitForScreen<BlockPage>();
+            var block = (BlockViewModel)documents.BindingContext;
+            Assert.Equal(("fns", second.Code), (block.SearchObject.Block, block.SearchObject.Category));
+            Assert.Equal(("ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА - " + second.Name).ToUpperInvariant(), block.Title);
+            await phone.WaitUntil(() => block.SearchedDocumentsText != "" && !block.IsRefreshing);
+            DocumentList expected = await Get<DocumentList>("http://docs-test.example/api/documents/?Block=fns&Category=" + second.Code);
+            Assert.Equal(expected.Items.Select(document => document.EoNumber), block.Documents.Select(document => document.EoNumber));
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
+        public async Task BlockPageListsTheBlocksDocumentsForEachPeriodChosen()
+        {
+            using Phone phone = await _app.StartAppAsync();
+            BlockPage page = await OpenBlock(phone, "Правительство Российской Федерации");
+            var viewModel = (BlockViewModel)page.BindingContext;
+            Picker picker = await phone.Run(() => phone.Find<Picker>(page));
+
+            DateTime today = DateTime.Today;
+            int dayOfWeek = today.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)today.DayOfWeek;
+            DateTime monday = today.AddDays(1 - dayOfWeek), sunday = today.AddDays(7 - dayOfWeek);
+            DateTime first = today.AddDays(1 - today.Day), last = first.AddMonths(1).AddDays(-1);
+            var culture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
+            var periods = new (string Name, string Query)[]
+            {
+                ("Все", ""),
+                ("Сегодня, " + today.ToString("dd") + "\u202f" + culture.DateTimeFormat.MonthGenitiveNames[today.Month - 1] + "\u202f" + today.Year + "г.", Range(today, today)),
+                ($"Неделя, {monday:dd.MM.yyyy} - {sunday:dd.MM.yyyy}", Range(monday, sunday)),
+                ($"Месяц, {first:dd.MM.yyyy} - {last:dd.MM.yyyy}", Range(first, last))
+            };
+            Assert.Equal(periods.Select(period => period.Name), viewModel.SearchTypes.Select(type => type.Name));
+            for (int i = periods.Length - 1; i >= 0; i--)
+            {
+                if (i != periods.Length - 1)
+                {
+                    await phone.Run(() => picker.SelectedIndex = i);
+                }
+                else
+                {
+                    await phone.Run(() => picker.SelectedIndex = 0);
+                    await phone.WaitUntil(() => !viewModel.IsRefreshing);
+                    await phone.Run(() => picker.SelectedIndex = i);
+                }
+                await phone.WaitUntil(() => !viewModel.IsRefreshing);
+                DocumentList expected = await Get<DocumentList>("http://docs-test.example/api/documents/?Block=government" + periods[i].Query);
+                Assert.True(expected.ItemsTotalCount > 0);
+                Assert.Equal("Найдено документов: " + expected.ItemsTotalCount, viewModel.SearchedDocumentsText);
+                Assert.Equal(expected.Items.Select(document => document.EoNumber), viewModel.Documents.Select(document => document.EoNumber));
+            }
+            Document top = viewModel.Documents[0];
+            Assert.Equal(new[] { top.TextTitle, top.PublishDateShort.Value.ToString("dd.MM.yyyy"), top.EoNumber },
+                await phone.Run(() => phone.Texts(phone.FindByContext(phone.Find<CollectionView>(page), top))));
+
+            // A period without documents shows none.
+            await phone.Back();
+            page = await OpenBlock(phone, "Международные договоры Российской Федерации");
+            viewModel = (BlockViewModel)page.BindingContext;
+            await phone.Run(() => phone.Find<Picker>(page).SelectedIndex = 1);
+            await phone.WaitUntil(() => !viewModel.IsRefreshing);
+            Assert.Equal("Найдено документов: 0", viewModel.SearchedDocumentsText);
+            Assert.Empty(await phone.Run(() => phone.Rows(phone.Find<CollectionView>(page))));
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
+        public async Task BlockPageAddsTheNextThirtyBelowWhenTheEndIsReached()
+        {
+            using Phone phone = await _app.StartAppAsync();
+            var home = (HomePage)phone.Screen;
+            await phone.WaitUntil(() => ((HomeViewModel)home.BindingContext).DailyBlocks.Any());
+            await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(home, "ФОИВ")));
+            BlockPage page = await phone.WaitForScreen<BlockPage>();
+            var viewModel = (BlockViewModel)page.BindingContext;
+            await phone.WaitUntil(() => viewModel.SelectedSearchType != null && !viewModel.IsRefreshing);
+            await phone.Run(() => phone.Find<Picker>(page).SelectedIndex = 0);
+            await phone.WaitUntil(() => !viewModel.IsRefreshing);
+            CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
+            Assert.Equal(30, viewModel.Documents.Count);
+
+            List<string> all = (await Get<DocumentList>("http://docs-test.example/api/documents/?Block=federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
+            Assert.True(all.Count > 30 && all.Count < 60);
+            Assert.Equal("Найдено документов: " + all.Count, viewModel.SearchedDocumentsText);
+            // Reaching the end twice quickly loads the next page once; the end of the last page
+            // loads nothing more.
+            for (int end = 0; end < 2; end++)
+            {
+                await phone.Run(() =>
+                {
+                    list.SendRemainingItemsThresholdReached();
+                    list.SendRemainingItemsThresholdReached();
+                });
+                await phone.WaitUntil(() => !viewModel.IsAppend);
+                Assert.Equal(all, viewModel.Documents.Select(document => document.EoNumber));
+                Assert.Equal(all.Count, await phone.Run(() => phone.Rows(list).Count));
+            }
+        }
+
+        [Fact]
+        public async Task BlockPageMarksFavouritesAndFreshDocumentsSubscribesAndOpensADocument()
+        {
+            using Phone phone = await _app.StartAppAsync(setUp: p =>
+            {
+                p.RuntimePlatform = Device.UWP;
+                p.Idiom = TargetIdiom.Desktop;
+            });
+            List<Document> documents = (await Get<DocumentList>("http://docs-test.example/api/documents/?Block=president")).Items;
+            await new Services.Repositories.FavoriteRepository().AddItemAsync(new Favorite { DocumentNumber = documents[2].EoNumber, DocumentName = "Избранный" });
+            BlockPage page = await OpenBlock(phone, "Президент Российской Федерации");
+            var viewModel = (BlockViewModel)page.BindingContext;
+            CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
+            Assert.Equal(new[] { documents[2].EoNumber }, await phone.Run(() =>
+                viewModel.Documents.Where(document => phone.Find<Image>(phone.FindByContext(list, document)) != null).Select(document => document.EoNumber).ToList()));
+
+            // Subscribing through the toolbar.
+            ToolbarItem bell = page.ToolbarItems[0];
+            Assert.Equal("Подписаться", bell.Text);
+            await phone.Press(bell);
+            await phone.WaitUntil(() => bell.Text == "Отписаться" && !viewModel.IsBusy);
+            var subscriptions = new Services.Repositories.SubscriptionRepository();
+            Subscription subscription = Assert.Single(await subscriptions.GetItemsAsync());
+            Assert.Equal(("president", null, "ПРЕЗИДЕНТ РОССИЙСКОЙ ФЕДЕРАЦИИ"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
+            await phone.WaitUntil(() => phone.SubscribedTopics.Contains("president_"));
+
+            // Two fresh documents arrive; the next opening resets the count and marks them new
+            // once.
+            string[] fresh = { documents[0].EoNumber, documents[3].EoNumber };
+            await phone.Push("president", null, DateTime.Now, fresh);
+            Assert.Equal(2, (await subscriptions.GetItemsAsync()).Single().FreshDocumentsCount);
+            await phone.Back();
+            page = await OpenBlock(phone, "Президент Российской Федерации");
+            viewModel = (BlockViewModel)page.BindingContext;
+            Assert.Equal(fresh, viewModel.Documents.Where(document => document.IsNew).Select(document => document.EoNumber));
+            Assert.Equal(2, await phone.Run(() => phone.Descendants(phone.Find<CollectionView>(page)).Count(element => element is Label label && label.Text == "Новый")));
+            Assert.Equal(0, (await subscriptions.GetItemsAsync()).Single().FreshDocumentsCount);
+            Assert.All(await new Services.Repositories.SubscriptionDocumentsRepository().GetItemsAsync(subscription.Id), document => Assert.True(document.Viewed));
+
+            // A document opens on its page; coming back shows nothing new any more.
+            await phone.Select(await phone.Run(() => phone.Find<CollectionView>(page)), viewModel.Documents[1]);
+            DocumentPage opened = await phone.WaitForScreen<DocumentPage>();
+            Assert.Equal(documents[1].EoNumber, ((DocumentViewModel)opened.BindingContext).Number);
+            await phone.Back();
+            await phone.WaitForScreen<BlockPage>();
+            await phone.WaitUntil(() => !viewModel.IsRefreshing);
+            Assert.DoesNotContain(viewModel.Documents, document => document.IsNew);
+
+            await phone.Press(page.ToolbarItems[0]);
+            await phone.WaitUntil(() => page.ToolbarItems[0].Text == "Подписаться" && !viewModel.IsBusy);
+            Assert.Empty(await subscriptions.GetItemsAsync());
+            Assert.Empty(phone.Crashes);
+        }
+
         private static async Task<BlocksPage> OpenBlocksTab(Phone phone)
         {
             await phone.GoTo("//blocks");
@@ -215,12 +398,34 @@ namespace Architect.MobileApp.Tests
             await phone.WaitUntil(() => !viewModel.IsRefreshing);
         }
 
+        private static async Task<BlockPage> OpenBlock(Phone phone, string name)
+        {
+            BlocksPage blocks = await OpenBlocksTab(phone);
+            await phone.Tap(await phone.Run(() => (View)phone.FindByText(blocks, name)));
+            BlockPage page = await phone.WaitForScreen<BlockPage>();
+            var viewModel = (BlockViewModel)page.BindingContext;
+            await phone.WaitUntil(() => viewModel.SearchedDocumentsText != "" && !viewModel.IsRefreshing);
+            return page;
+        }
+
+        private static string Range(DateTime from, DateTime to)
+        {
+            return $"&PublishDateFrom={from:dd.MM.yyyy}&PublishDateTo={to:dd.MM.yyyy}";
+        }
+
         private static async Task<T> Get<T>(string address)
         {
             using (var client = new HttpClient())
             {
                 return JsonConvert.DeserializeObject<T>(await client.GetStringAsync(address));
             }
+        }
+
+        private sealed class DocumentList
+        {
+            public List<Document> Items { get; set; }
+
+            public int ItemsTotalCount { get; set; }
         }
     }
 }

@@ -259,7 +259,7 @@ namespace Architect.MobileApp.ViewModels
                             await _subscriptionDocumentsRepository.UpdateItemAsync(freshDoc);
                         }
                     }
-                    Documents.ReplaceRange(documents);
+                    Documents.AddRange(documents);
                 }
                 // The count comes from a separate request, so it can differ from the number of
                 // documents loaded.

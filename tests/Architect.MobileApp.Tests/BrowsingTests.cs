@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Architect.MobileApp.Models;
 using Architect.MobileApp.ViewModels;
@@ -371,6 +372,71 @@ namespace Architect.MobileApp.Tests
             await phone.WaitUntil(() => page.ToolbarItems[0].Text == "Подписаться" && !viewModel.IsBusy);
             Assert.Empty(await subscriptions.GetItemsAsync());
             Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
+        public async Task OfflineTheListsComeFromTheCachesOrAreEmptyWithoutARequest()
+        {
+            using Phone phone = await _app.StartAppAsync();
+            SubBlocksPage subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
+            IReadOnlyList<string> fetched = await phone.Run(() => phone.Texts(phone.Find<CollectionView>(subBlocks)));
+            await phone.Back();
+            BlocksPage blocks = await phone.WaitForScreen<BlocksPage>();
+
+            // Any request now goes to a proxy that only counts connections.
+            var proxy = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            proxy.Start();
+            int requests = 0;
+            _ = Task.Run(async () =>
+            {
+                while (true)
+                {
+                    using var client = await proxy.AcceptTcpClientAsync();
+                    Interlocked.Increment(ref requests);
+                }
+            });
+            System.Net.IWebProxy online = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new System.Net.WebProxy("http://" + proxy.LocalEndpoint);
+            Connectivity.NetworkAccess = NetworkAccess.None;
+            try
+            {
+                var blocksViewModel = (BlocksViewModel)blocks.BindingContext;
+                await phone.Run(() => phone.Find<RefreshView>(blocks).IsRefreshing = true);
+                await phone.WaitUntil(() => !blocksViewModel.IsRefreshing);
+                Assert.Equal(8, blocksViewModel.Blocks.Count);
+
+                // Sub-blocks fetched before come from the cache; categories are only "Все
+                // документы"; a block's documents are none.
+                subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
+                Assert.Equal(fetched, await phone.Run(() => phone.Texts(phone.Find<CollectionView>(subBlocks))));
+                await phone.Tap(await phone.Run(() => (View)phone.FindByText(subBlocks, "Минфин России")));
+                CategoriesPage categories = await phone.WaitForScreen<CategoriesPage>();
+                var categoriesViewModel = (CategoriesViewModel)categories.BindingContext;
+                await phone.WaitUntil(() => categoriesViewModel.Categories.Any() && !categoriesViewModel.IsBusy);
+                Assert.Equal(new[] { "Все документы" }, await phone.Run(() => phone.Texts(phone.Find<ListView>(categories))));
+                await phone.Select(await phone.Run(() => phone.Find<ListView>(categories)), categoriesViewModel.Categories[0]);
+                BlockPage documents = await phone.WaitForScreen<BlockPage>();
+                var documentsViewModel = (BlockViewModel)documents.BindingContext;
+                await phone.WaitUntil(() => documentsViewModel.SearchedDocumentsText != "" && !documentsViewModel.IsRefreshing);
+                Assert.Equal("Найдено документов: 0", documentsViewModel.SearchedDocumentsText);
+                Assert.Empty(documentsViewModel.Documents);
+
+                // Sub-blocks never fetched are none.
+                await phone.GoTo("//blocks");
+                await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(blocks, "Органы государственной власти субъектов Российской Федерации")));
+                SubBlocksPage subjects = await phone.WaitForScreen<SubBlocksPage>();
+                var subjectsViewModel = (SubBlocksViewModel)subjects.BindingContext;
+                await phone.WaitUntil(() => subjectsViewModel.SubscriptionText != "" && !subjectsViewModel.IsRefreshing);
+                Assert.Empty(subjectsViewModel.BlockGroups);
+                Assert.Equal(0, requests);
+                Assert.Empty(phone.Crashes);
+            }
+            finally
+            {
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
+                HttpClient.DefaultProxy = online;
+                proxy.Stop();
+            }
         }
 
         private static async Task<BlocksPage> OpenBlocksTab(Phone phone)

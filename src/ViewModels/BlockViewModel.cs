@@ -92,10 +92,10 @@ namespace Architect.MobileApp.ViewModels
         {
             try
             {
-                FillSearchTypes();
                 // Also brings the subscription flag up to date; the fresh-document reset is named
                 // for the block and category this page shows.
                 IsSubscribedBlock = await SubscriptionService.ResetFreshDocumentsAsync(SearchObject.Block, SearchObject.Category);
+                FillSearchTypes();
                 if (IsSubscribedBlock)
                 {
                     SubscriptionText = "Отписаться";

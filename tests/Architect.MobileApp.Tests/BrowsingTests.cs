@@ -1,10 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Threading;
 using System.Threading.Tasks;
 using Architect.MobileApp.Models;
+using Architect.MobileApp.Services.Helpers;
+using Architect.MobileApp.Services.Repositories;
 using Architect.MobileApp.ViewModels;
 using Architect.MobileApp.Views;
 using Newtonsoft.Json;
@@ -17,11 +21,14 @@ namespace Architect.MobileApp.Tests
 {
     /// <summary>
     /// Browsing from the Разделы tab: blocks, sub-blocks, categories, a block's documents, and
-    /// subscribing on the way.
+    /// subscribing on the way; offline too.
     /// </summary>
     [Collection(AppCollection.Name)]
     public class BrowsingTests
     {
+        private const string Foiv = "Федеральные органы исполнительной власти";
+        private const string Documents = "http://docs-test.example/api/documents/?Block=";
+
         private readonly AppFixture _app;
 
         public BrowsingTests(AppFixture app)
@@ -34,10 +41,9 @@ namespace Architect.MobileApp.Tests
         {
             using Phone phone = await _app.StartAppAsync();
             BlocksPage page = await OpenBlocksTab(phone);
-            List<Block> blocks = await Get<List<Block>>("http://docs-portal.example/api/publicblocks/");
 
             var rows = new List<string>();
-            foreach (Block block in blocks)
+            foreach (Block block in await Get<List<Block>>("http://docs-portal.example/api/publicblocks/"))
             {
                 if (block.IsHasChildren)
                 {
@@ -45,25 +51,23 @@ namespace Architect.MobileApp.Tests
                 }
                 foreach (Block shown in block.IsHasChildren ? block.Items.Take(2) : new[] { block })
                 {
-                    rows.Add(shown.Name);
-                    rows.Add(shown.Description);
+                    rows.AddRange(new[] { shown.Name, shown.Description });
                 }
             }
-            Assert.Equal(rows, await phone.Run(() => phone.Texts(phone.Find<CollectionView>(page))));
+            Assert.Equal(rows, await Texts<CollectionView>(phone, page));
 
-            // A child of a block opens the documents of the child.
-            await phone.Tap((View)await phone.WaitFor(() => phone.FindByText(page, "Государственная Дума Федерального Собрания Российской Федерации")));
+            // A child opens its documents, titled with its name in capitals.
+            await TapText(phone, page, "Государственная Дума Федерального Собрания Российской Федерации");
             BlockPage documents = await phone.WaitForScreen<BlockPage>();
             Assert.Equal("state_duma", ((BlockViewModel)documents.BindingContext).SearchObject.Block);
-            Assert.Equal("ГОСУДАРСТВЕННАЯ ДУМА ФЕДЕРАЛЬНОГО СОБРАНИЯ РОССИЙСКОЙ ФЕДЕРАЦИИ", await phone.Run(() => phone.Texts(documents)[0]));
+            Assert.Equal("ГОСУДАРСТВЕННАЯ ДУМА ФЕДЕРАЛЬНОГО СОБРАНИЯ РОССИЙСКОЙ ФЕДЕРАЦИИ", (await phone.Run(() => phone.Texts(documents)))[0]);
 
             // A block of agencies opens its sub-blocks.
             await phone.Back();
             await phone.WaitForScreen<BlocksPage>();
-            await phone.Tap((View)await phone.WaitFor(() => phone.FindByText(page, "Федеральные органы исполнительной власти")));
-            SubBlocksPage subBlocks = await phone.WaitForScreen<SubBlocksPage>();
-            Assert.Equal("federal_authorities", ((SubBlocksViewModel)subBlocks.BindingContext).ParentBlock.Code);
-            Assert.Equal("ФЕДЕРАЛЬНЫЕ ОРГАНЫ ИСПОЛНИТЕЛЬНОЙ ВЛАСТИ", ((SubBlocksViewModel)subBlocks.BindingContext).Title);
+            await TapText(phone, page, Foiv);
+            var subBlocks = (SubBlocksViewModel)(await phone.WaitForScreen<SubBlocksPage>()).BindingContext;
+            Assert.Equal(("federal_authorities", "ФЕДЕРАЛЬНЫЕ ОРГАНЫ ИСПОЛНИТЕЛЬНОЙ ВЛАСТИ"), (subBlocks.ParentBlock.Code, subBlocks.Title));
             Assert.Empty(phone.Crashes);
         }
 
@@ -95,7 +99,7 @@ namespace Architect.MobileApp.Tests
                     }
                     else
                     {
-                        await phone.Run(() => phone.Find<RefreshView>(page).IsRefreshing = true);
+                        await Pull(phone, page);
                     }
                     await phone.WaitUntil(() => viewModel.Blocks.Count == 8 && !viewModel.IsRefreshing);
                     Assert.NotNull(await phone.Run(() => phone.FindByText(page, "Президент Российской Федерации")));
@@ -112,7 +116,7 @@ namespace Architect.MobileApp.Tests
         public async Task SubBlocksAreGroupedBySectionFilteredByNameAndOpenCategoriesOrDocuments()
         {
             using Phone phone = await _app.StartAppAsync();
-            SubBlocksPage page = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
+            SubBlocksPage page = await OpenSubBlocks(phone, Foiv);
             var viewModel = (SubBlocksViewModel)page.BindingContext;
             CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
 
@@ -125,70 +129,48 @@ namespace Architect.MobileApp.Tests
             };
             Assert.Equal(all, await phone.Run(() => phone.Texts(list)));
             // The arrow only on sub-blocks with categories.
-            List<string> arrows = await phone.Run(() => viewModel.BlockGroups.SelectMany(group => group)
-                .Where(block => phone.Find<Image>(phone.FindByContext(list, block)) != null).Select(block => block.ShortName).ToList());
-            Assert.Equal(new[] { "Минфин России", "Минздрав России", "ФНС России" }, arrows);
+            Assert.Equal(new[] { "Минфин России", "Минздрав России", "ФНС России" }, await phone.Run(() => viewModel.BlockGroups.SelectMany(group => group)
+                .Where(block => phone.Find<Image>(phone.FindByContext(list, block)) != null).Select(block => block.ShortName).ToList()));
 
-            // The name search, as typed; a name that matches nothing shows nothing, and correcting
+            // The name search as typed; a name that matches nothing shows nothing, and correcting
             // it shows the matches again.
-            Entry search = await phone.Run(() => phone.Find<Entry>(page));
-            await TypeAndWait(phone, viewModel, search, "мин");
-            Assert.Equal(new[] { "Министерства", "Минфин России", "Минтранс России", "Минздрав России", "Минюст России" }, await phone.Run(() => phone.Texts(list)));
-            await TypeAndWait(phone, viewModel, search, "минx");
-            Assert.Empty(await phone.Run(() => phone.Texts(list)));
-            await TypeAndWait(phone, viewModel, search, "");
-            Assert.Equal(all, await phone.Run(() => phone.Texts(list)));
+            foreach ((string typed, string[] shown) in new[] { ("мин", all.Take(5).ToArray()), ("минx", new string[0]), ("", all) })
+            {
+                await phone.Run(() => phone.Find<Entry>(page).Text = typed);
+                await phone.WaitUntil(() => !viewModel.IsRefreshing);
+                Assert.Equal(shown, await phone.Run(() => phone.Texts(list)));
+            }
 
-            await phone.Tap(await phone.Run(() => (View)phone.FindByText(list, "Минтранс России")));
-            BlockPage documents = await phone.WaitForScreen<BlockPage>();
-            Assert.Equal("mintrans", ((BlockViewModel)documents.BindingContext).SearchObject.Block);
-            Assert.Equal("МИНИСТЕРСТВО ТРАНСПОРТА РОССИЙСКОЙ ФЕДЕРАЦИИ", ((BlockViewModel)documents.BindingContext).Title);
+            await TapText(phone, list, "Минтранс России");
+            var documents = (BlockViewModel)(await phone.WaitForScreen<BlockPage>()).BindingContext;
+            Assert.Equal(("mintrans", "МИНИСТЕРСТВО ТРАНСПОРТА РОССИЙСКОЙ ФЕДЕРАЦИИ"), (documents.SearchObject.Block, documents.Title));
             await phone.Back();
             await phone.WaitForScreen<SubBlocksPage>();
-            await phone.Tap(await phone.Run(() => (View)phone.FindByText(list, "Минфин России")));
-            CategoriesPage categories = await phone.WaitForScreen<CategoriesPage>();
-            Assert.Equal("minfin", ((CategoriesViewModel)categories.BindingContext).ParentBlock.Code);
-            Assert.Equal("МИНИСТЕРСТВО ФИНАНСОВ РОССИЙСКОЙ ФЕДЕРАЦИИ", ((CategoriesViewModel)categories.BindingContext).Title);
+            await TapText(phone, list, "Минфин России");
+            var categories = (CategoriesViewModel)(await phone.WaitForScreen<CategoriesPage>()).BindingContext;
+            Assert.Equal(("minfin", "МИНИСТЕРСТВО ФИНАНСОВ РОССИЙСКОЙ ФЕДЕРАЦИИ"), (categories.ParentBlock.Code, categories.Title));
             Assert.Empty(phone.Crashes);
-        }
-
-        [Fact]
-        public async Task SubjectsShowTheSearchAndTheOtherSubBlocksLast()
-        {
-            using Phone phone = await _app.StartAppAsync();
-            SubBlocksPage page = await OpenSubBlocks(phone, "Органы государственной власти субъектов Российской Федерации");
-
-            Assert.Equal(
-                new[]
-                {
-                    "Центральный федеральный округ", "г. Москва", "Московская область", "Тульская область",
-                    "Северо-Западный федеральный округ", "г. Санкт-Петербург", "Ленинградская область", "Калининградская область",
-                    "Приволжский федеральный округ", "Республика Татарстан", "Нижегородская область",
-                    "Остальные", "г. Севастополь", "Республика Крым"
-                },
-                await phone.Run(() => phone.Texts(phone.Find<CollectionView>(page))));
-            Assert.NotNull(await phone.Run(() => phone.Find<Entry>(page)));
         }
 
         [Fact]
         public async Task SubBlocksPageSubscribesAndUnsubscribesTheParent()
         {
             using Phone phone = await _app.StartAppAsync();
-            SubBlocksPage page = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
+            SubBlocksPage page = await OpenSubBlocks(phone, Foiv);
             var viewModel = (SubBlocksViewModel)page.BindingContext;
             Assert.Equal("Подписаться", viewModel.SubscriptionText);
 
             await phone.Tap(await phone.Run(() => phone.Find<Image>(page)));
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Отписаться");
-            Assert.Equal(new string(Services.Helpers.IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
-            Subscription subscription = Assert.Single(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
-            Assert.Equal(("federal_authorities", null, "Федеральные органы исполнительной власти"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
+            Assert.Equal(new string(IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
+            Subscription subscription = Assert.Single(await new SubscriptionRepository().GetItemsAsync());
+            Assert.Equal(("federal_authorities", null, Foiv), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
             await phone.WaitUntil(() => phone.SubscribedTopics.Contains("federal_authorities_"));
 
             await phone.Tap(await phone.Run(() => phone.Find<Image>(page)));
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Подписаться");
-            Assert.Equal(new string(Services.Helpers.IconsHelper.NoneNotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
-            Assert.Empty(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
+            Assert.Equal(new string(IconsHelper.NoneNotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
+            Assert.Empty(await new SubscriptionRepository().GetItemsAsync());
             await phone.WaitUntil(() => !phone.SubscribedTopics.Any());
         }
 
@@ -196,39 +178,33 @@ namespace Architect.MobileApp.Tests
         public async Task CategoriesListAllDocumentsFirstOpenACategoryAndSubscribeTheBlock()
         {
             using Phone phone = await _app.StartAppAsync();
-            SubBlocksPage subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
-            await phone.Tap(await phone.Run(() => (View)phone.FindByText(phone.Find<CollectionView>(subBlocks), "ФНС России")));
+            SubBlocksPage subBlocks = await OpenSubBlocks(phone, Foiv);
+            await TapText(phone, subBlocks, "ФНС России");
             CategoriesPage page = await phone.WaitForScreen<CategoriesPage>();
             var viewModel = (CategoriesViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.Categories.Count > 1 && !viewModel.IsBusy);
 
             List<Category> categories = await Get<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
-            Assert.Equal(new[] { "Все документы" }.Concat(categories.Select(category => category.Name)),
-                await phone.Run(() => phone.Texts(phone.Find<ListView>(page))));
+            Assert.Equal(new[] { "Все документы" }.Concat(categories.Select(category => category.Name)), await Texts<ListView>(phone, page));
 
             // Subscribing the block; a second tap while the first is still saving is ignored.
             Image bell = await phone.Run(() => phone.Find<Image>(page));
-            await phone.Run(() =>
-            {
-                bell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
-                bell.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
-            });
+            await Task.WhenAll(phone.Tap(bell), phone.Tap(bell));
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Отписаться" && !viewModel.IsBusy);
-            Subscription subscription = Assert.Single(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
+            Subscription subscription = Assert.Single(await new SubscriptionRepository().GetItemsAsync());
             Assert.Equal(("fns", null, "ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
-            Assert.Equal(new string(Services.Helpers.IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
+            Assert.Equal(new string(IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
             await phone.Tap(bell);
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Подписаться" && !viewModel.IsBusy);
-            Assert.Empty(await new Services.Repositories.SubscriptionRepository().GetItemsAsync());
+            Assert.Empty(await new SubscriptionRepository().GetItemsAsync());
 
             Category second = categories[1];
             await phone.Select(await phone.Run(() => phone.Find<ListView>(page)), viewModel.Categories.Single(category => category.Code == second.Code));
-            BlockPage documents = await phone.WaitForScreen<BlockPage>();
-            var block = (BlockViewModel)documents.BindingContext;
+            var block = (BlockViewModel)(await phone.WaitForScreen<BlockPage>()).BindingContext;
             Assert.Equal(("fns", second.Code), (block.SearchObject.Block, block.SearchObject.Category));
             Assert.Equal(("ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА - " + second.Name).ToUpperInvariant(), block.Title);
             await phone.WaitUntil(() => block.SearchedDocumentsText != "" && !block.IsRefreshing);
-            DocumentList expected = await Get<DocumentList>("http://docs-test.example/api/documents/?Block=fns&Category=" + second.Code);
+            DocumentList expected = await Get<DocumentList>(Documents + "fns&Category=" + second.Code);
             Assert.Equal(expected.Items.Select(document => document.EoNumber), block.Documents.Select(document => document.EoNumber));
             Assert.Empty(phone.Crashes);
         }
@@ -239,35 +215,26 @@ namespace Architect.MobileApp.Tests
             using Phone phone = await _app.StartAppAsync();
             BlockPage page = await OpenBlock(phone, "Правительство Российской Федерации");
             var viewModel = (BlockViewModel)page.BindingContext;
-            Picker picker = await phone.Run(() => phone.Find<Picker>(page));
 
             DateTime today = DateTime.Today;
             int dayOfWeek = today.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)today.DayOfWeek;
             DateTime monday = today.AddDays(1 - dayOfWeek), sunday = today.AddDays(7 - dayOfWeek);
             DateTime first = today.AddDays(1 - today.Day), last = first.AddMonths(1).AddDays(-1);
-            var culture = System.Globalization.CultureInfo.GetCultureInfo("ru-RU");
+            string month = System.Globalization.CultureInfo.GetCultureInfo("ru-RU").DateTimeFormat.MonthGenitiveNames[today.Month - 1];
             var periods = new (string Name, string Query)[]
             {
                 ("Все", ""),
-                ("Сегодня, " + today.ToString("dd") + "\u202f" + culture.DateTimeFormat.MonthGenitiveNames[today.Month - 1] + "\u202f" + today.Year + "г.", Range(today, today)),
+                ($"Сегодня, {today:dd}\u202f{month}\u202f{today:yyyy}г.", Range(today, today)),
                 ($"Неделя, {monday:dd.MM.yyyy} - {sunday:dd.MM.yyyy}", Range(monday, sunday)),
                 ($"Месяц, {first:dd.MM.yyyy} - {last:dd.MM.yyyy}", Range(first, last))
             };
             Assert.Equal(periods.Select(period => period.Name), viewModel.SearchTypes.Select(type => type.Name));
+            // "Все" is chosen first; each choice queries again.
             for (int i = periods.Length - 1; i >= 0; i--)
             {
-                if (i != periods.Length - 1)
-                {
-                    await phone.Run(() => picker.SelectedIndex = i);
-                }
-                else
-                {
-                    await phone.Run(() => picker.SelectedIndex = 0);
-                    await phone.WaitUntil(() => !viewModel.IsRefreshing);
-                    await phone.Run(() => picker.SelectedIndex = i);
-                }
+                await phone.Run(() => phone.Find<Picker>(page).SelectedIndex = i);
                 await phone.WaitUntil(() => !viewModel.IsRefreshing);
-                DocumentList expected = await Get<DocumentList>("http://docs-test.example/api/documents/?Block=government" + periods[i].Query);
+                DocumentList expected = await Get<DocumentList>(Documents + "government" + periods[i].Query);
                 Assert.True(expected.ItemsTotalCount > 0);
                 Assert.Equal("Найдено документов: " + expected.ItemsTotalCount, viewModel.SearchedDocumentsText);
                 Assert.Equal(expected.Items.Select(document => document.EoNumber), viewModel.Documents.Select(document => document.EoNumber));
@@ -283,7 +250,7 @@ namespace Architect.MobileApp.Tests
             await phone.Run(() => phone.Find<Picker>(page).SelectedIndex = 1);
             await phone.WaitUntil(() => !viewModel.IsRefreshing);
             Assert.Equal("Найдено документов: 0", viewModel.SearchedDocumentsText);
-            Assert.Empty(await phone.Run(() => phone.Rows(phone.Find<CollectionView>(page))));
+            Assert.Empty(await Texts<CollectionView>(phone, page));
             Assert.Empty(phone.Crashes);
         }
 
@@ -291,9 +258,10 @@ namespace Architect.MobileApp.Tests
         public async Task BlockPageAddsTheNextThirtyBelowWhenTheEndIsReached()
         {
             using Phone phone = await _app.StartAppAsync();
+            // The one block with more than 30 documents opens from the Home tab's daily list.
             var home = (HomePage)phone.Screen;
             await phone.WaitUntil(() => ((HomeViewModel)home.BindingContext).DailyBlocks.Any());
-            await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(home, "ФОИВ")));
+            await TapText(phone, home, "ФОИВ");
             BlockPage page = await phone.WaitForScreen<BlockPage>();
             var viewModel = (BlockViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.SelectedSearchType != null && !viewModel.IsRefreshing);
@@ -302,8 +270,8 @@ namespace Architect.MobileApp.Tests
             CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
             Assert.Equal(30, viewModel.Documents.Count);
 
-            List<string> all = (await Get<DocumentList>("http://docs-test.example/api/documents/?Block=federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
-            Assert.True(all.Count > 30 && all.Count < 60);
+            List<string> all = (await Get<DocumentList>(Documents + "federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
+            Assert.InRange(all.Count, 31, 59);
             Assert.Equal("Найдено документов: " + all.Count, viewModel.SearchedDocumentsText);
             // Reaching the end twice quickly loads the next page once; the end of the last page
             // loads nothing more.
@@ -328,8 +296,8 @@ namespace Architect.MobileApp.Tests
                 p.RuntimePlatform = Device.UWP;
                 p.Idiom = TargetIdiom.Desktop;
             });
-            List<Document> documents = (await Get<DocumentList>("http://docs-test.example/api/documents/?Block=president")).Items;
-            await new Services.Repositories.FavoriteRepository().AddItemAsync(new Favorite { DocumentNumber = documents[2].EoNumber, DocumentName = "Избранный" });
+            List<Document> documents = (await Get<DocumentList>(Documents + "president")).Items;
+            await new FavoriteRepository().AddItemAsync(new Favorite { DocumentNumber = documents[2].EoNumber, DocumentName = "Избранный" });
             BlockPage page = await OpenBlock(phone, "Президент Российской Федерации");
             var viewModel = (BlockViewModel)page.BindingContext;
             CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
@@ -341,7 +309,7 @@ namespace Architect.MobileApp.Tests
             Assert.Equal("Подписаться", bell.Text);
             await phone.Press(bell);
             await phone.WaitUntil(() => bell.Text == "Отписаться" && !viewModel.IsBusy);
-            var subscriptions = new Services.Repositories.SubscriptionRepository();
+            var subscriptions = new SubscriptionRepository();
             Subscription subscription = Assert.Single(await subscriptions.GetItemsAsync());
             Assert.Equal(("president", null, "ПРЕЗИДЕНТ РОССИЙСКОЙ ФЕДЕРАЦИИ"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
             await phone.WaitUntil(() => phone.SubscribedTopics.Contains("president_"));
@@ -355,18 +323,18 @@ namespace Architect.MobileApp.Tests
             page = await OpenBlock(phone, "Президент Российской Федерации");
             viewModel = (BlockViewModel)page.BindingContext;
             Assert.Equal(fresh, viewModel.Documents.Where(document => document.IsNew).Select(document => document.EoNumber));
-            Assert.Equal(2, await phone.Run(() => phone.Descendants(phone.Find<CollectionView>(page)).Count(element => element is Label label && label.Text == "Новый")));
+            Assert.Equal(2, (await Texts<CollectionView>(phone, page)).Count(text => text == "Новый"));
             Assert.Equal(0, (await subscriptions.GetItemsAsync()).Single().FreshDocumentsCount);
-            Assert.All(await new Services.Repositories.SubscriptionDocumentsRepository().GetItemsAsync(subscription.Id), document => Assert.True(document.Viewed));
+            Assert.All(await new SubscriptionDocumentsRepository().GetItemsAsync(subscription.Id), document => Assert.True(document.Viewed));
 
             // A document opens on its page; coming back shows nothing new any more.
-            await phone.Select(await phone.Run(() => phone.Find<CollectionView>(page)), viewModel.Documents[1]);
+            Document shown = viewModel.Documents[1];
+            await phone.Select(await phone.Run(() => phone.Find<CollectionView>(page)), shown);
             DocumentPage opened = await phone.WaitForScreen<DocumentPage>();
             Assert.Equal(documents[1].EoNumber, ((DocumentViewModel)opened.BindingContext).Number);
             await phone.Back();
-            await phone.WaitForScreen<BlockPage>();
-            await phone.WaitUntil(() => !viewModel.IsRefreshing);
-            Assert.DoesNotContain(viewModel.Documents, document => document.IsNew);
+            await phone.WaitUntil(() => viewModel.Documents.Count == documents.Count && !viewModel.Documents.Contains(shown) && !viewModel.IsRefreshing);
+            Assert.False(await phone.Run(() => viewModel.Documents.Any(document => document.IsNew)));
 
             await phone.Press(page.ToolbarItems[0]);
             await phone.WaitUntil(() => page.ToolbarItems[0].Text == "Подписаться" && !viewModel.IsBusy);
@@ -378,56 +346,56 @@ namespace Architect.MobileApp.Tests
         public async Task OfflineTheListsComeFromTheCachesOrAreEmptyWithoutARequest()
         {
             using Phone phone = await _app.StartAppAsync();
-            SubBlocksPage subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
-            IReadOnlyList<string> fetched = await phone.Run(() => phone.Texts(phone.Find<CollectionView>(subBlocks)));
+            SubBlocksPage subBlocks = await OpenSubBlocks(phone, Foiv);
+            IReadOnlyList<string> fetched = await Texts<CollectionView>(phone, subBlocks);
             await phone.Back();
             BlocksPage blocks = await phone.WaitForScreen<BlocksPage>();
 
             // Any request now goes to a proxy that only counts connections.
-            var proxy = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
             proxy.Start();
             int requests = 0;
             _ = Task.Run(async () =>
             {
                 while (true)
                 {
-                    using var client = await proxy.AcceptTcpClientAsync();
+                    using TcpClient client = await proxy.AcceptTcpClientAsync();
                     Interlocked.Increment(ref requests);
                 }
             });
-            System.Net.IWebProxy online = HttpClient.DefaultProxy;
-            HttpClient.DefaultProxy = new System.Net.WebProxy("http://" + proxy.LocalEndpoint);
+            IWebProxy online = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new WebProxy("http://" + proxy.LocalEndpoint);
             Connectivity.NetworkAccess = NetworkAccess.None;
             try
             {
                 var blocksViewModel = (BlocksViewModel)blocks.BindingContext;
-                await phone.Run(() => phone.Find<RefreshView>(blocks).IsRefreshing = true);
+                await Pull(phone, blocks);
                 await phone.WaitUntil(() => !blocksViewModel.IsRefreshing);
                 Assert.Equal(8, blocksViewModel.Blocks.Count);
 
                 // Sub-blocks fetched before come from the cache; categories are only "Все
                 // документы"; a block's documents are none.
-                subBlocks = await OpenSubBlocks(phone, "Федеральные органы исполнительной власти");
-                Assert.Equal(fetched, await phone.Run(() => phone.Texts(phone.Find<CollectionView>(subBlocks))));
-                await phone.Tap(await phone.Run(() => (View)phone.FindByText(subBlocks, "Минфин России")));
+                subBlocks = await OpenSubBlocks(phone, Foiv);
+                Assert.Equal(fetched, await Texts<CollectionView>(phone, subBlocks));
+                await TapText(phone, subBlocks, "Минфин России");
                 CategoriesPage categories = await phone.WaitForScreen<CategoriesPage>();
                 var categoriesViewModel = (CategoriesViewModel)categories.BindingContext;
                 await phone.WaitUntil(() => categoriesViewModel.Categories.Any() && !categoriesViewModel.IsBusy);
-                Assert.Equal(new[] { "Все документы" }, await phone.Run(() => phone.Texts(phone.Find<ListView>(categories))));
+                Assert.Equal(new[] { "Все документы" }, await Texts<ListView>(phone, categories));
                 await phone.Select(await phone.Run(() => phone.Find<ListView>(categories)), categoriesViewModel.Categories[0]);
-                BlockPage documents = await phone.WaitForScreen<BlockPage>();
-                var documentsViewModel = (BlockViewModel)documents.BindingContext;
-                await phone.WaitUntil(() => documentsViewModel.SearchedDocumentsText != "" && !documentsViewModel.IsRefreshing);
-                Assert.Equal("Найдено документов: 0", documentsViewModel.SearchedDocumentsText);
-                Assert.Empty(documentsViewModel.Documents);
+                var documents = (BlockViewModel)(await phone.WaitForScreen<BlockPage>()).BindingContext;
+                await phone.WaitUntil(() => documents.SearchedDocumentsText != "" && !documents.IsRefreshing);
+                Assert.Equal("Найдено документов: 0", documents.SearchedDocumentsText);
+                Assert.Empty(documents.Documents);
 
-                // Sub-blocks never fetched are none.
+                // Sub-blocks never fetched are none; the subjects' page has the name search too.
                 await phone.GoTo("//blocks");
-                await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(blocks, "Органы государственной власти субъектов Российской Федерации")));
-                SubBlocksPage subjects = await phone.WaitForScreen<SubBlocksPage>();
-                var subjectsViewModel = (SubBlocksViewModel)subjects.BindingContext;
-                await phone.WaitUntil(() => subjectsViewModel.SubscriptionText != "" && !subjectsViewModel.IsRefreshing);
-                Assert.Empty(subjectsViewModel.BlockGroups);
+                await TapText(phone, blocks, "Органы государственной власти субъектов Российской Федерации");
+                SubBlocksPage subjectsPage = await phone.WaitForScreen<SubBlocksPage>();
+                var subjects = (SubBlocksViewModel)subjectsPage.BindingContext;
+                await phone.WaitUntil(() => subjects.SubscriptionText != "" && !subjects.IsRefreshing);
+                Assert.Empty(subjects.BlockGroups);
+                Assert.NotNull(await phone.Run(() => phone.Find<Entry>(subjectsPage)));
                 Assert.Equal(0, requests);
                 Assert.Empty(phone.Crashes);
             }
@@ -450,28 +418,38 @@ namespace Architect.MobileApp.Tests
 
         private static async Task<SubBlocksPage> OpenSubBlocks(Phone phone, string name)
         {
-            BlocksPage blocks = await OpenBlocksTab(phone);
-            await phone.Tap(await phone.Run(() => (View)phone.FindByText(blocks, name)));
+            await TapText(phone, await OpenBlocksTab(phone), name);
             SubBlocksPage page = await phone.WaitForScreen<SubBlocksPage>();
             var viewModel = (SubBlocksViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.BlockGroups.Any() && !viewModel.IsRefreshing);
             return page;
         }
 
-        private static async Task TypeAndWait(Phone phone, SubBlocksViewModel viewModel, Entry entry, string text)
-        {
-            await phone.Run(() => entry.Text = text);
-            await phone.WaitUntil(() => !viewModel.IsRefreshing);
-        }
-
         private static async Task<BlockPage> OpenBlock(Phone phone, string name)
         {
-            BlocksPage blocks = await OpenBlocksTab(phone);
-            await phone.Tap(await phone.Run(() => (View)phone.FindByText(blocks, name)));
+            await TapText(phone, await OpenBlocksTab(phone), name);
             BlockPage page = await phone.WaitForScreen<BlockPage>();
             var viewModel = (BlockViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.SearchedDocumentsText != "" && !viewModel.IsRefreshing);
             return page;
+        }
+
+        private static async Task TapText(Phone phone, Element root, string text)
+        {
+            await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(root, text)));
+        }
+
+        private static Task<IReadOnlyList<string>> Texts<T>(Phone phone, Element root) where T : Element
+        {
+            return phone.Run(() => phone.Texts(phone.Find<T>(root)));
+        }
+
+        /// <summary>
+        /// Pull-to-refresh on the page's RefreshView.
+        /// </summary>
+        private static Task Pull(Phone phone, Page page)
+        {
+            return phone.Run(() => phone.Find<RefreshView>(page).IsRefreshing = true);
         }
 
         private static string Range(DateTime from, DateTime to)

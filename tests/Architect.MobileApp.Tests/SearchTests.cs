@@ -359,7 +359,7 @@ namespace Architect.MobileApp.Tests
 
             await phone.Tap(await phone.Run(() => TitleIcon(phone, results, resultsModel.MarkFavoriteCommand)));
             await phone.WaitUntil(() => resultsModel.IsShowCompilationsControl);
-            Assert.Contains("Документы 30/64 добавлены в подборку \"Общее\". Добавить документы так же в одну из персональных подборок?", await phone.Run(() => phone.Texts(results)));
+            Assert.Contains("Документы 30/75 добавлены в подборку \"Общее\". Добавить документы так же в одну из персональных подборок?", await phone.Run(() => phone.Texts(results)));
             Assert.Equal(30, (await Repository<FavoriteRepository>().GetItemsAsync()).Count);
             Compilation main = await Repository<CompilationRepository>().GetMainItemAsync();
             Assert.Equal(29, await Repository<FavoriteCompilationRepository>().GetItemsCountByCompilationAsync(main.Id));

@@ -75,11 +75,22 @@ namespace PhonePlatform
         }
 
         /// <summary>
-        /// Selects the item in the CollectionView, as a tap on its row does.
+        /// Selects the item in the CollectionView, as a tap on its row does; in a multiple-choice
+        /// list the tap adds the item to the chosen ones, or takes it out again.
         /// </summary>
         public Task Select(CollectionView list, object item)
         {
-            return Run(() => list.SelectedItem = item);
+            return Run(() =>
+            {
+                if (list.SelectionMode != SelectionMode.Multiple)
+                {
+                    list.SelectedItem = item;
+                }
+                else if (!list.SelectedItems.Remove(item))
+                {
+                    list.SelectedItems.Add(item);
+                }
+            });
         }
 
         /// <summary>

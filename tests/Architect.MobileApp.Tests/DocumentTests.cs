@@ -191,8 +191,8 @@ namespace Architect.MobileApp.Tests
                 Assert.Equal("Удалить из избранного", model.FavoriteText);
 
                 List<Compilation> personal = model.Compilations.ToList();
-                await phone.Run(() => list.SelectedItems.Add(personal[0]));
-                await phone.Run(() => list.SelectedItems.Add(personal[2]));
+                await phone.Select(list, personal[0]);
+                await phone.Select(list, personal[2]);
                 Assert.Equal("Добавить", model.CompilationsControlButtonText);
                 await phone.Tap(await phone.Run(() => (View)phone.FindByText(page, "Добавить")));
                 await phone.WaitUntil(() => !model.IsShowCompilationsControl);
@@ -221,7 +221,7 @@ namespace Architect.MobileApp.Tests
             (DocumentPage page, DocumentViewModel model) = await Open(phone, Long);
             await phone.Tap(Star(page));
             await phone.WaitUntil(() => model.IsShowCompilationsControl);
-            await phone.Run(() => page.FindByName<CollectionView>("CompilationsCollection").SelectedItems.Add(model.Compilations[0]));
+            await phone.Select(await phone.Run(() => page.FindByName<CollectionView>("CompilationsCollection")), model.Compilations[0]);
             await Press(phone, page, "Добавить");
             Favorite favorite = await new FavoriteRepository().GetItemAsync(Long);
             Compilation main = await new CompilationRepository().GetMainItemAsync();

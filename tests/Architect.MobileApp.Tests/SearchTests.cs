@@ -118,11 +118,8 @@ namespace Architect.MobileApp.Tests
             await phone.Run(() => filter.Text = "закон");
             Assert.Equal(new[] { "Федеральный закон", "Закон" }, await phone.Run(() => phone.Texts(list)));
 
-            await phone.Run(() =>
-            {
-                list.SelectedItems.Add(viewModel.DocumentTypes[0]);
-                list.SelectedItems.Add(viewModel.DocumentTypes[1]);
-            });
+            await phone.Select(list, viewModel.DocumentTypes[0]);
+            await phone.Select(list, viewModel.DocumentTypes[1]);
             Assert.Equal("Федеральный закон, Закон", typesLabel.Text);
             Assert.Equal(Color.Black, typesLabel.TextColor);
 
@@ -366,7 +363,7 @@ namespace Architect.MobileApp.Tests
 
             CollectionView compilations = await phone.Run(() => phone.Find<CollectionView>(results, l => l.ItemsSource == resultsModel.Compilations));
             Assert.Equal(new[] { "Работа", "Дом" }, await phone.Run(() => phone.Texts(compilations)));
-            await phone.Run(() => compilations.SelectedItems.Add(resultsModel.Compilations[1]));
+            await phone.Select(compilations, resultsModel.Compilations[1]);
             await phone.Tap((View)await phone.Run(() => phone.FindByText(results, "Добавить")));
             await phone.WaitUntil(() => !resultsModel.IsShowCompilationsControl);
             Assert.Equal(30, await Repository<FavoriteCompilationRepository>().GetItemsCountByCompilationAsync(resultsModel.Compilations[1].Id));

@@ -201,16 +201,17 @@ namespace Architect.MobileApp.Tests
         [Fact]
         public async Task WithNotificationsOffTheStartAndTheTimerFetchNewDocuments()
         {
-            // The stand-in's documents published in the last five days, by subscription; one is
-            // stored already.
+            // The stand-in's documents published since each subscription's last refresh; one is
+            // stored already, and ФОИВ's take more than one page of 30.
             DateTime since = DateTime.Today.AddDays(-5);
+            DateTime longAgo = DateTime.Today.AddDays(-600);
             HashSet<string> government = await PublishedSinceAsync("Block=government&Category=resolutions", since);
-            HashSet<string> federal = await PublishedSinceAsync("Block=federal_authorities", since);
-            Assert.True(government.Count >= 2 && federal.Count >= 2);
+            HashSet<string> federal = await PublishedSinceAsync("Block=federal_authorities", longAgo);
+            Assert.True(government.Count >= 2 && federal.Count > 30);
             string stored = government.First();
             using Phone phone = await StartWithAsync(false,
                 (new Subscription { BlockCode = "government", CategoryCode = "resolutions", Name = "Постановления", LastRefreshDate = since }, new[] { stored }),
-                (new Subscription { BlockCode = "federal_authorities", Name = "ФОИВ", LastRefreshDate = since }, new string[0]));
+                (new Subscription { BlockCode = "federal_authorities", Name = "ФОИВ", LastRefreshDate = longAgo }, new string[0]));
             var shell = (MainPage)phone.App.MainPage;
             ShellSection homeTab = await phone.Run(() => shell.CurrentItem.Items[0]);
 

@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Architect.MobileApp.Views;
+using Newtonsoft.Json;
 using PhonePlatform;
 using Xunit;
 
@@ -66,6 +68,16 @@ namespace Architect.MobileApp.Tests
                 Directory.Delete(_dataRoot, true);
             }
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// What the portal API stand-in answers at <paramref name="address"/> (through the proxy),
+        /// read as <typeparamref name="T"/>: the expected values of a test.
+        /// </summary>
+        public static async Task<T> AskPortalAsync<T>(string address)
+        {
+            using var client = new HttpClient();
+            return JsonConvert.DeserializeObject<T>(await client.GetStringAsync(address));
         }
 
         /// <summary>

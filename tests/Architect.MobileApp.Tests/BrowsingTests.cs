@@ -11,7 +11,6 @@ using Architect.MobileApp.Services.Helpers;
 using Architect.MobileApp.Services.Repositories;
 using Architect.MobileApp.ViewModels;
 using Architect.MobileApp.Views;
-using Newtonsoft.Json;
 using PhonePlatform;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -43,7 +42,7 @@ namespace Architect.MobileApp.Tests
             BlocksPage page = await OpenBlocksTab(phone);
 
             var rows = new List<string>();
-            foreach (Block block in await Get<List<Block>>("http://docs-portal.example/api/publicblocks/"))
+            foreach (Block block in await AppFixture.AskPortalAsync<List<Block>>("http://docs-portal.example/api/publicblocks/"))
             {
                 if (block.IsHasChildren)
                 {
@@ -184,7 +183,7 @@ namespace Architect.MobileApp.Tests
             var viewModel = (CategoriesViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.Categories.Count > 1 && !viewModel.IsBusy);
 
-            List<Category> categories = await Get<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
+            List<Category> categories = await AppFixture.AskPortalAsync<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
             Assert.Equal(new[] { "Все документы" }.Concat(categories.Select(category => category.Name)), await Texts<ListView>(phone, page));
 
             // Subscribing the block; a second tap while the first is still saving is ignored.
@@ -204,7 +203,7 @@ namespace Architect.MobileApp.Tests
             Assert.Equal(("fns", second.Code), (block.SearchObject.Block, block.SearchObject.Category));
             Assert.Equal(("ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА - " + second.Name).ToUpperInvariant(), block.Title);
             await phone.WaitUntil(() => block.SearchedDocumentsText != "" && !block.IsRefreshing);
-            DocumentList expected = await Get<DocumentList>(Documents + "fns&Category=" + second.Code);
+            DocumentList expected = await AppFixture.AskPortalAsync<DocumentList>(Documents + "fns&Category=" + second.Code);
             Assert.Equal(expected.Items.Select(document => document.EoNumber), block.Documents.Select(document => document.EoNumber));
             Assert.Empty(phone.Crashes);
         }
@@ -234,7 +233,7 @@ namespace Architect.MobileApp.Tests
             {
                 await phone.Run(() => phone.Find<Picker>(page).SelectedIndex = i);
                 await phone.WaitUntil(() => !viewModel.IsRefreshing);
-                DocumentList expected = await Get<DocumentList>(Documents + "government" + periods[i].Query);
+                DocumentList expected = await AppFixture.AskPortalAsync<DocumentList>(Documents + "government" + periods[i].Query);
                 Assert.True(expected.ItemsTotalCount > 0);
                 Assert.Equal("Найдено документов: " + expected.ItemsTotalCount, viewModel.SearchedDocumentsText);
                 Assert.Equal(expected.Items.Select(document => document.EoNumber), viewModel.Documents.Select(document => document.EoNumber));
@@ -270,7 +269,7 @@ namespace Architect.MobileApp.Tests
             CollectionView list = await phone.Run(() => phone.Find<CollectionView>(page));
             Assert.Equal(30, viewModel.Documents.Count);
 
-            List<string> all = (await Get<DocumentList>(Documents + "federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
+            List<string> all = (await AppFixture.AskPortalAsync<DocumentList>(Documents + "federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
             Assert.InRange(all.Count, 31, 59);
             Assert.Equal("Найдено документов: " + all.Count, viewModel.SearchedDocumentsText);
             // Reaching the end twice quickly loads the next page once; the end of the last page
@@ -296,7 +295,7 @@ namespace Architect.MobileApp.Tests
                 p.RuntimePlatform = Device.UWP;
                 p.Idiom = TargetIdiom.Desktop;
             });
-            List<Document> documents = (await Get<DocumentList>(Documents + "president")).Items;
+            List<Document> documents = (await AppFixture.AskPortalAsync<DocumentList>(Documents + "president")).Items;
             await new FavoriteRepository().AddItemAsync(new Favorite { DocumentNumber = documents[2].EoNumber, DocumentName = "Избранный" });
             BlockPage page = await OpenBlock(phone, "Президент Российской Федерации");
             var viewModel = (BlockViewModel)page.BindingContext;
@@ -455,14 +454,6 @@ namespace Architect.MobileApp.Tests
         private static string Range(DateTime from, DateTime to)
         {
             return $"&PublishDateFrom={from:dd.MM.yyyy}&PublishDateTo={to:dd.MM.yyyy}";
-        }
-
-        private static async Task<T> Get<T>(string address)
-        {
-            using (var client = new HttpClient())
-            {
-                return JsonConvert.DeserializeObject<T>(await client.GetStringAsync(address));
-            }
         }
 
         private sealed class DocumentList

@@ -378,8 +378,7 @@ namespace Architect.MobileApp.Tests
 
         private static async Task<HashSet<string>> PublishedSinceAsync(string query, DateTime since)
         {
-            using var client = new HttpClient();
-            JObject found = JObject.Parse(await client.GetStringAsync($"http://docs-test.example/api/documents/?{query}&PublishDateFrom={since:dd.MM.yyyy}&PageSize=100"));
+            JObject found = await AppFixture.AskPortalAsync<JObject>($"http://docs-test.example/api/documents/?{query}&PublishDateFrom={since:dd.MM.yyyy}&PageSize=100");
             return found["Items"].Select(d => (string)d["EoNumber"]).ToHashSet();
         }
     }

@@ -449,10 +449,9 @@ namespace Architect.MobileApp.Tests
             return DependencyService.Get<T>();
         }
 
-        private static async Task<JArray> Get(string path)
+        private static Task<JArray> Get(string path)
         {
-            using var client = new HttpClient();
-            return JArray.Parse(await client.GetStringAsync("http://docs-test.example/" + path));
+            return AppFixture.AskPortalAsync<JArray>("http://docs-test.example/" + path);
         }
 
         /// <summary>

@@ -54,8 +54,10 @@ namespace Architect.MobileApp.ViewModels
             {
                 SetProperty(ref searchTypeIndex, value);
                 // Setting IsRefreshing reloads the list on every index change, even when the value
-                // is the same.
-                IsRefreshing = true;
+                // is the same. A period given before the periods are filled (the page's query) is
+                // only kept: FillSearchTypes loads the list once the subscription flag is known.
+                if (SearchTypes.Any())
+                    IsRefreshing = true;
             }
         }
         public SearchType SelectedSearchType

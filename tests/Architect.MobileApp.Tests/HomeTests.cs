@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Architect.MobileApp.Controls;
 using Architect.MobileApp.Models;
@@ -82,6 +83,8 @@ namespace Architect.MobileApp.Tests
             BlockPage block = await phone.WaitForScreen<BlockPage>();
             var blockVm = (BlockViewModel)block.BindingContext;
             Assert.Equal(("president", "ПРЕЗИДЕНТ РОССИЙСКОЙ ФЕДЕРАЦИИ", (int)PeriodType.Week), (blockVm.SearchObject.Block, blockVm.Title, blockVm.SearchTypeIndex));
+            await phone.WaitUntil(() => blockVm.SearchedDocumentsText != "" && !blockVm.IsRefreshing);
+            Assert.Equal("Найдено документов: " + week["president"], blockVm.SearchedDocumentsText);
             Assert.Empty(phone.Crashes);
         }
 
@@ -145,6 +148,33 @@ namespace Architect.MobileApp.Tests
             Assert.Equal(3, (await new SubscriptionDocumentsRepository().GetItemsAsync()).Count);
             await phone.WaitUntil(() => !phone.SubscribedTopics.Contains("president_decrees"));
             Assert.Contains("government_resolutions", phone.SubscribedTopics);
+            Assert.Empty(phone.Crashes);
+        }
+
+        [Fact]
+        public async Task ASubscriptionOpenedFromTheListMarksItsFreshDocumentsNewOnlyOnce()
+        {
+            JObject found = await AppFixture.AskPortalAsync<JObject>("http://docs-test.example/api/documents/?Block=government");
+            string[] fresh = { (string)found["Items"][0]["EoNumber"], (string)found["Items"][3]["EoNumber"] };
+            using Phone phone = await StartWithAsync(true,
+                (new Subscription { BlockCode = "government", Name = "Правительство Российской Федерации", FreshDocumentsCount = 2 }, fresh));
+            var home = (HomePage)phone.Screen;
+            RadTabView tabs = phone.Find<RadTabView>(home);
+            await phone.Tap(await phone.Run(() => phone.Find<Label>(tabs.Items[3].Header)));
+
+            // The first opening marks exactly the fresh ones; the next marks none.
+            foreach (string[] marked in new[] { fresh, new string[0] })
+            {
+                // The database is held for a moment, so the list arrives before the subscription
+                // is looked up.
+                _ = new DataBaseService().DbAsyncConnection.RunInTransactionAsync(_ => Thread.Sleep(300));
+                await phone.Tap(await phone.WaitFor(() => (View)phone.FindByText(tabs.Items[3].Content, "Правительство Российской Федерации")));
+                var blockVm = (BlockViewModel)(await phone.WaitForScreen<BlockPage>()).BindingContext;
+                await phone.WaitUntil(() => blockVm.IsSubscribedBlock && blockVm.SearchedDocumentsText != "" && !blockVm.IsRefreshing);
+                Assert.Equal(marked, await phone.Run(() => blockVm.Documents.Where(d => d.IsNew).Select(d => d.EoNumber).ToList()));
+                await phone.Back();
+                await phone.WaitForScreen<HomePage>();
+            }
             Assert.Empty(phone.Crashes);
         }
 

@@ -1,6 +1,7 @@
 // Stands in for the legal-acts portal's public API (http://docs-portal.example/ and
-// http://docs-test.example/), which can't be had here. The app reaches it through
-// HTTP_PROXY=http://127.0.0.1:PORT, so requests arrive in absolute form and are routed by path.
+// http://docs-test.example/), which can't be had here. The app reaches it through HttpClient's
+// default proxy, which stubs/PhonePlatform's PortalApiServer points at http://127.0.0.1:PORT, so
+// requests arrive in absolute form and are routed by path.
 // Every answer is computed from data.json beside the program; publish, document and registration
 // dates are kept there as days before today and turned into dates at request time.
 using System.Globalization;

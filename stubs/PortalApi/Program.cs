@@ -129,9 +129,9 @@ app.MapGet("/api/publicblocks/", (string parent) =>
     return Results.Ok(children.Select(BlockJson));
 });
 
-app.MapGet("/File/Index/{blockId:guid}", (Guid blockId) =>
+app.MapGet("/File/Index/{imageId:guid}", (Guid imageId) =>
 {
-    BlockData block = blocks.Values.FirstOrDefault(b => b.Id == blockId && b.ImageId != null);
+    BlockData block = blocks.Values.FirstOrDefault(b => b.ImageId == imageId);
     if (block == null)
     {
         return Results.NotFound();
@@ -350,7 +350,7 @@ public class CategoryData
 /// </summary>
 public class BlockData
 {
-    /// <summary>Id, also the key of its image.</summary>
+    /// <summary>Id.</summary>
     public Guid Id { get; set; }
 
     /// <summary>Name.</summary>
@@ -365,7 +365,7 @@ public class BlockData
     /// <summary>Description.</summary>
     public string Description { get; set; }
 
-    /// <summary>Set when the block has an image.</summary>
+    /// <summary>Id of its image (File/Index/{ImageId}), set when the block has one.</summary>
     public Guid? ImageId { get; set; }
 
     /// <summary>Blocked flag.</summary>

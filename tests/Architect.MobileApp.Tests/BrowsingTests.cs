@@ -54,6 +54,7 @@ namespace Architect.MobileApp.Tests
                 }
             }
             Assert.Equal(rows, await Texts<CollectionView>(phone, page));
+            await AssertImages(((BlocksViewModel)page.BindingContext).Blocks.SelectMany(block => block.Items.Prepend(block)));
 
             // A child opens its documents, titled with its name in capitals.
             await TapText(phone, page, "Государственная Дума Федерального Собрания Российской Федерации");
@@ -127,6 +128,7 @@ namespace Architect.MobileApp.Tests
                 "Остальные", "Банк России", "Социальный фонд России"
             };
             Assert.Equal(all, await phone.Run(() => phone.Texts(list)));
+            await AssertImages(viewModel.BlockGroups.SelectMany(group => group));
             // The arrow only on sub-blocks with categories.
             Assert.Equal(new[] { "Минфин России", "Минздрав России", "ФНС России" }, await phone.Run(() => viewModel.BlockGroups.SelectMany(group => group)
                 .Where(block => phone.Find<Image>(phone.FindByContext(list, block)) != null).Select(block => block.ShortName).ToList()));
@@ -431,6 +433,18 @@ namespace Architect.MobileApp.Tests
             var viewModel = (BlockViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.SearchedDocumentsText != "" && !viewModel.IsRefreshing);
             return page;
+        }
+
+        /// <summary>
+        /// Each block with an ImageId holds the file that the stand-in serves under that id.
+        /// </summary>
+        private static async Task AssertImages(IEnumerable<Block> blocks)
+        {
+            using var client = new HttpClient();
+            foreach (Block block in blocks.Where(block => block.ImageId != null))
+            {
+                Assert.Equal(await client.GetStringAsync("http://docs-portal.example/File/Index/" + block.ImageId), block.Image);
+            }
         }
 
         private static async Task TapText(Phone phone, Element root, string text)

@@ -54,9 +54,9 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 {
                     if (blk.ImageId.HasValue)
                     {
-                        // The image is requested by block id, not ImageId, and the string is
-                        // stored as the response returns it.
-                        string previewImage = await client.GetStringAsync($"File/Index/{blk.Id}");
+                        // The image is requested by its ImageId, and the string is stored as the
+                        // response returns it.
+                        string previewImage = await client.GetStringAsync($"File/Index/{blk.ImageId}");
                         blk.Image = previewImage;
                     }
                     if (blk.IsHasChildren)

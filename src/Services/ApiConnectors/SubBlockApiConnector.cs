@@ -58,7 +58,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                         {
                             try 
                             {
-                                var blockImage = await client.GetStringAsync(string.Format("File/Index/{0}", blk.Id));
+                                var blockImage = await client.GetStringAsync(string.Format("File/Index/{0}", blk.ImageId));
                                 blk.Image = blockImage;
                             }
                             catch (Exception ex) 

@@ -24,8 +24,8 @@ namespace Architect.MobileApp.Services.ApiConnectors
         /// <returns>Список бизнес-блоков</returns>
         public async Task<IList<Block>> RefeshAndGetItemsAsync(string parent)
         {
-            // Offline, this reads the list cached by an earlier fetch for the same parent. A
-            // parent that was never fetched or requested through GetItemsAsync has no entry.
+            // Offline, this reads the list cached by an earlier fetch for the same parent, or an
+            // empty list for a parent never fetched.
             if (IsConnected)
             {
                 using (var client = new HttpClient())
@@ -74,7 +74,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 }
             }
 
-            return _subBlocks[parent];
+            return await GetItemsAsync(parent);
         }
 
         /// <summary>

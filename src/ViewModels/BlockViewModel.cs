@@ -267,7 +267,12 @@ namespace Architect.MobileApp.ViewModels
                 // documents loaded.
                 SearchedDocumentsText = string.Format("Найдено документов: {0}", searchedDocumentsCount);
             }
-            catch (Exception ex) { LogService.LogError(ex); }
+            catch (Exception ex)
+            {
+                LogService.LogError(ex);
+                // Rethrown so that a failed append takes its page number back.
+                throw;
+            }
         }
 
         /// <summary>

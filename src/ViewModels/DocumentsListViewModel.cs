@@ -132,13 +132,15 @@ namespace Architect.MobileApp.ViewModels
             IsAppend = true;
             try
             {
-                // The page counter moves forward before loading, and a failed load does not roll
-                // it back. The next append then requests the page after the one that failed.
+                // The page counter moves forward before loading; a failed load (LoadDocuments logs
+                // it) takes it back, so the next append requests the same page again.
                 PageNumber++;
                 await LoadDocuments();
             }
-            catch (Exception e)
-            { }
+            catch (Exception)
+            {
+                PageNumber--;
+            }
             finally
             {
                 IsAppend = false;

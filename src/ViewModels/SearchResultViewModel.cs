@@ -309,6 +309,8 @@ namespace Architect.MobileApp.ViewModels
             {
                 EmptyDocsListText = "Ошибка подключения";
                 LogService.LogError(ex);
+                // Rethrown so that a failed append takes its page number back.
+                throw;
             }
         }
     }

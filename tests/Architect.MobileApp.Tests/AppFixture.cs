@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Architect.MobileApp.Views;
@@ -81,6 +82,18 @@ namespace Architect.MobileApp.Tests
         }
 
         /// <summary>
+        /// Makes the requests that <paramref name="fails"/> picks fail (their proxy becomes a closed
+        /// loopback port) while the others still reach the stand-in, and gives the proxy to
+        /// restore.
+        /// </summary>
+        public static IWebProxy FailRequests(Func<Uri, bool> fails)
+        {
+            IWebProxy online = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new FailingProxy(online, fails);
+            return online;
+        }
+
+        /// <summary>
         /// A new, empty local data folder (deleted when the collection ends).
         /// </summary>
         public string NewDataFolder()
@@ -110,6 +123,25 @@ namespace Architect.MobileApp.Tests
                 phone.Dispose();
                 throw;
             }
+        }
+
+        private sealed class FailingProxy : IWebProxy
+        {
+            private static readonly Uri Closed = new Uri("http://127.0.0.1:9/");
+            private readonly IWebProxy _online;
+            private readonly Func<Uri, bool> _fails;
+
+            public FailingProxy(IWebProxy online, Func<Uri, bool> fails)
+            {
+                _online = online;
+                _fails = fails;
+            }
+
+            public ICredentials Credentials { get; set; }
+
+            public Uri GetProxy(Uri destination) => _fails(destination) ? Closed : _online.GetProxy(destination);
+
+            public bool IsBypassed(Uri host) => false;
         }
     }
 }

@@ -274,6 +274,18 @@ namespace Architect.MobileApp.Tests
             List<string> all = (await AppFixture.AskPortalAsync<DocumentList>(Documents + "federal_authorities&PageSize=60")).Items.Select(document => document.EoNumber).ToList();
             Assert.InRange(all.Count, 31, 59);
             Assert.Equal("Найдено документов: " + all.Count, viewModel.SearchedDocumentsText);
+            // A next page that fails to load is asked for again at the next end.
+            IWebProxy online = AppFixture.FailRequests(uri => uri.Query.Contains("&Index=2&"));
+            try
+            {
+                await phone.Run(() => list.SendRemainingItemsThresholdReached());
+                await phone.WaitUntil(() => !viewModel.IsAppend);
+                Assert.Equal(all.Take(30), viewModel.Documents.Select(document => document.EoNumber));
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = online;
+            }
             // Reaching the end twice quickly loads the next page once; the end of the last page
             // loads nothing more.
             for (int end = 0; end < 2; end++)

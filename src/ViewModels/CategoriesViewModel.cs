@@ -68,9 +68,9 @@ namespace Architect.MobileApp.ViewModels
                 if (Categories.Count == 0) //#Проверка, чтобы запрос выполнился лишь один раз до выхода из страницы
                 {
                     var subscriptions = await _subscriptionRepository.GetItemsAsync();
-                    // Here a subscription counts if its block code matches, whatever its category
-                    // code.
-                    IsSubscribedBlock = subscriptions.Any(sb => sb.BlockCode == ParentBlock.Code);
+                    // Only the whole block's subscription counts: its category code is empty, as for
+                    // "Все документы".
+                    IsSubscribedBlock = subscriptions.Any(sb => sb.BlockCode == ParentBlock.Code && string.IsNullOrEmpty(sb.CategoryCode));
                     if (IsSubscribedBlock)
                     {
                         SubscriptionText = "Отписаться";
@@ -107,10 +107,10 @@ namespace Architect.MobileApp.ViewModels
                 if (IsSubscribedBlock)
                 {
                     var subscriptions = await _subscriptionRepository.GetItemsAsync();
-                    // Single throws when no subscription or more than one has this block code, for
-                    // example when there is also a category subscription. The exception is
-                    // swallowed and the state does not change.
-                    var subscription = subscriptions.Single(sb => sb.BlockCode == ParentBlock.Code);
+                    // The whole block's subscription; a category subscription of the block stays.
+                    // Single throws when there is no such subscription or more than one. The
+                    // exception is logged and the state does not change.
+                    var subscription = subscriptions.Single(sb => sb.BlockCode == ParentBlock.Code && string.IsNullOrEmpty(sb.CategoryCode));
                     await SubscriptionService.DeleteSubscription(subscription, _subscriptionRepository);
                     IsSubscribedBlock = false;
                     SubscriptionText = "Подписаться";
@@ -128,8 +128,8 @@ namespace Architect.MobileApp.ViewModels
                     MessagingCenter.Send(Application.Current, "AddSubscription", subscription);
                 }
             }
-            catch (Exception) { }
-            // The catch is empty, so this line runs after any exception.
+            catch (Exception ex) { LogService.LogError(ex); }
+            // This line runs after any exception too.
             IsBusy = false;
         }
         #endregion

@@ -179,25 +179,30 @@ namespace Architect.MobileApp.Tests
         public async Task CategoriesListAllDocumentsFirstOpenACategoryAndSubscribeTheBlock()
         {
             using Phone phone = await _app.StartAppAsync();
+            List<Category> categories = await AppFixture.AskPortalAsync<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
+            // A subscription to one of the block's categories is not the block's own.
+            var subscriptions = new SubscriptionRepository();
+            var categorySubscription = new Subscription { BlockCode = "fns", CategoryCode = categories[0].Code, Name = "ФНС - " + categories[0].Name };
+            await subscriptions.AddItemAsync(categorySubscription);
             SubBlocksPage subBlocks = await OpenSubBlocks(phone, Foiv);
             await TapText(phone, subBlocks, "ФНС России");
             CategoriesPage page = await phone.WaitForScreen<CategoriesPage>();
             var viewModel = (CategoriesViewModel)page.BindingContext;
             await phone.WaitUntil(() => viewModel.Categories.Count > 1 && !viewModel.IsBusy);
 
-            List<Category> categories = await AppFixture.AskPortalAsync<List<Category>>("http://docs-portal.example/api/categories/?block=fns");
             Assert.Equal(new[] { "Все документы" }.Concat(categories.Select(category => category.Name)), await Texts<ListView>(phone, page));
+            Assert.Equal("Подписаться", viewModel.SubscriptionText);
 
             // Subscribing the block; a second tap while the first is still saving is ignored.
             Image bell = await phone.Run(() => phone.Find<Image>(page));
             await Task.WhenAll(phone.Tap(bell), phone.Tap(bell));
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Отписаться" && !viewModel.IsBusy);
-            Subscription subscription = Assert.Single(await new SubscriptionRepository().GetItemsAsync());
+            Subscription subscription = Assert.Single(await subscriptions.GetItemsAsync(), s => s.Id != categorySubscription.Id);
             Assert.Equal(("fns", null, "ФЕДЕРАЛЬНАЯ НАЛОГОВАЯ СЛУЖБА"), (subscription.BlockCode, subscription.CategoryCode, subscription.Name));
             Assert.Equal(new string(IconsHelper.NotificationIcon), viewModel.SubscriptionIconFontSource.Glyph);
             await phone.Tap(bell);
             await phone.WaitUntil(() => viewModel.SubscriptionText == "Подписаться" && !viewModel.IsBusy);
-            Assert.Empty(await new SubscriptionRepository().GetItemsAsync());
+            Assert.Equal(categorySubscription.Id, Assert.Single(await subscriptions.GetItemsAsync()).Id);
 
             Category second = categories[1];
             await phone.Select(await phone.Run(() => phone.Find<ListView>(page)), viewModel.Categories.Single(category => category.Code == second.Code));

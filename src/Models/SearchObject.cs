@@ -137,7 +137,7 @@ namespace Architect.MobileApp.Models
         /// <returns></returns>
         public string GetRequestString()
         {
-            // Values go into the query as they are, with no URL escaping.
+            // Codes and dates go into the query as they are; the typed values are URL-escaped.
             List<string> stringList = new List<string>();
 
             if (!string.IsNullOrEmpty(Block))
@@ -157,18 +157,18 @@ namespace Architect.MobileApp.Models
 
             if (!string.IsNullOrEmpty(Number))
             {
-                stringList.Add($"Number={Number}");
+                stringList.Add($"Number={Uri.EscapeDataString(Number)}");
             }
 
             if (!string.IsNullOrEmpty(DocumentName))
             {
                 // The local name differs from the server key: DocumentName is sent as "Name".
-                stringList.Add($"Name={DocumentName}");
+                stringList.Add($"Name={Uri.EscapeDataString(DocumentName)}");
             }
 
             if (!string.IsNullOrEmpty(EoNumber))
             {
-                stringList.Add($"EoNumber={EoNumber}");
+                stringList.Add($"EoNumber={Uri.EscapeDataString(EoNumber)}");
             }
 
             if (DocumentDateFrom != null)
@@ -196,7 +196,7 @@ namespace Architect.MobileApp.Models
             if (!string.IsNullOrEmpty(RegNumber))
             {
                 // Registration fields are sent under "Jd"-prefixed keys.
-                stringList.Add($"JdRegNumber={RegNumber}");
+                stringList.Add($"JdRegNumber={Uri.EscapeDataString(RegNumber)}");
             }
 
             if (RegDateFrom != null)
@@ -216,7 +216,7 @@ namespace Architect.MobileApp.Models
 
             if (!string.IsNullOrEmpty(Text))
             {
-                stringList.Add($"DocumentText={Text}");
+                stringList.Add($"DocumentText={Uri.EscapeDataString(Text)}");
             }
 
             if (!string.IsNullOrEmpty(DocumentTypes))

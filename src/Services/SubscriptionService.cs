@@ -15,7 +15,7 @@ namespace Architect.MobileApp.Services
     {
         /// <summary>
         /// Looks up the subscription by block and category codes, then records any numbers not yet
-        /// stored for it. Every exception is swallowed, so callers get no sign of failure.
+        /// stored for it. Every exception is logged, and callers get no sign of failure.
         /// </summary>
         public static async Task AddFreshDocumentsAsync(string blockCode, string categoryCode, DateTime freshestDocumentDate, ICollection<string> eoNumbers)
         {
@@ -33,9 +33,9 @@ namespace Architect.MobileApp.Services
 
                 await AddFreshDocumentsAsync(subscription, freshestDocumentDate, eoNumbers, subscriptionRepository);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogService.LogError(ex);
             }
         }
 
@@ -55,9 +55,9 @@ namespace Architect.MobileApp.Services
                 SubscriptionRepository subscriptionRepository = DependencyService.Get<SubscriptionRepository>();
                 await AddFreshDocumentsAsync(subscription, freshestDocumentDate, eoNumbers, subscriptionRepository);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                LogService.LogError(ex);
             }
         }
         /// <summary>
@@ -125,13 +125,14 @@ namespace Architect.MobileApp.Services
             int documentsForNotificationsCount = 0;
             try
             {
-                // If the count request fails the count stays 0, the loop is skipped, and the
-                // refresh date still moves forward.
+                // If the count request fails nothing is stored and the refresh date stays, so the
+                // next run asks for the same window again.
                 documentsForNotificationsCount = await documentApiConnector.GetDocumentsCountAsync(searchObj);
             }
             catch (Exception ex)
             {
                 LogService.LogError(ex);
+                return;
             }
 
             // Pages of 30 are used for the download; the page size of 10 above only served the
@@ -140,8 +141,9 @@ namespace Architect.MobileApp.Services
             int downloadedDocumentsCount = 0;
             int page = 1;
             HashSet<string> eoNumbers = new HashSet<string>();
-            // Stops once as many documents as counted have arrived, or on the first empty or
-            // failed page. For example, a count of 65 needs pages 1 to 3 (30 + 30 + 5).
+            // Stops once as many documents as counted have arrived, or on the first empty page. A
+            // failed page stores nothing and keeps the refresh date, like a failed count. For
+            // example, a count of 65 needs pages 1 to 3 (30 + 30 + 5).
             while (downloadedDocumentsCount < documentsForNotificationsCount)
             {
                 searchObj.Index = page;
@@ -154,6 +156,7 @@ namespace Architect.MobileApp.Services
                 catch (Exception ex)
                 {
                     LogService.LogError(ex);
+                    return;
                 }
 
                 if (documents.Any())

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -239,35 +240,51 @@ namespace Architect.MobileApp.Tests
             HashSet<string> federal = await PublishedSinceAsync("Block=federal_authorities", longAgo);
             Assert.True(government.Count >= 2 && federal.Count > 30);
             string stored = government.First();
-            using Phone phone = await StartWithAsync(false,
-                (new Subscription { BlockCode = "government", CategoryCode = "resolutions", Name = "Постановления", LastRefreshDate = since }, new[] { stored }),
-                (new Subscription { BlockCode = "federal_authorities", Name = "ФОИВ", LastRefreshDate = longAgo }, new string[0]));
-            var shell = (MainPage)phone.App.MainPage;
-            ShellSection homeTab = await phone.Run(() => shell.CurrentItem.Items[0]);
-
-            string expected = (government.Count - 1 + federal.Count).ToString();
-            await phone.WaitUntil(() => Badge.GetText(homeTab) == expected, TimeSpan.FromSeconds(20));
-
-            IList<Subscription> subscriptions = await new SubscriptionRepository().GetItemsAsync();
-            Subscription gov = subscriptions.Single(s => s.BlockCode == "government");
-            Subscription fed = subscriptions.Single(s => s.BlockCode == "federal_authorities");
-            Assert.True(gov.LastRefreshDate > since.AddDays(4));
-            Assert.Equal(federal.Count, fed.FreshDocumentsCount);
-            List<SubscriptionDocument> govDocs = await new SubscriptionDocumentsRepository().GetItemsAsync(gov.Id);
-            Assert.Equal(government.OrderBy(n => n), govDocs.Select(d => d.EoNumber).OrderBy(n => n));
-
-            // The five-minute check runs again and stores nothing twice.
-            await new SubscriptionDocumentsRepository().DeleteItemAsync(govDocs[0].Id);
-            await phone.AdvanceTime(TimeSpan.FromMinutes(5));
-            List<SubscriptionDocument> again = null;
-            for (int i = 0; i < 100 && again?.Count != govDocs.Count; i++)
+            // At the start ФОИВ, checked first, fails on its second page: it stores nothing and
+            // keeps its refresh date; the five-minute check then fetches it all.
+            IWebProxy online = AppFixture.FailRequests(uri => uri.Query.Contains("Block=federal_authorities") && uri.Query.Contains("&Index=2&"));
+            try
             {
-                await Task.Delay(100);
-                again = await new SubscriptionDocumentsRepository().GetItemsAsync(gov.Id);
+                using Phone phone = await StartWithAsync(false,
+                    (new Subscription { BlockCode = "federal_authorities", Name = "ФОИВ", LastRefreshDate = longAgo }, new string[0]),
+                    (new Subscription { BlockCode = "government", CategoryCode = "resolutions", Name = "Постановления", LastRefreshDate = since }, new[] { stored }));
+                var shell = (MainPage)phone.App.MainPage;
+                ShellSection homeTab = await phone.Run(() => shell.CurrentItem.Items[0]);
+                await phone.WaitUntil(() => Badge.GetText(homeTab) == (government.Count - 1).ToString(), TimeSpan.FromSeconds(20));
+                HttpClient.DefaultProxy = online;
+                Subscription failed = (await new SubscriptionRepository().GetItemsAsync()).Single(s => s.BlockCode == "federal_authorities");
+                Assert.Equal((longAgo, 0), (failed.LastRefreshDate, failed.FreshDocumentsCount));
+                Assert.Empty(await new SubscriptionDocumentsRepository().GetItemsAsync(failed.Id));
+
+                await phone.AdvanceTime(TimeSpan.FromMinutes(5));
+                string expected = (government.Count - 1 + federal.Count).ToString();
+                await phone.WaitUntil(() => Badge.GetText(homeTab) == expected, TimeSpan.FromSeconds(20));
+
+                IList<Subscription> subscriptions = await new SubscriptionRepository().GetItemsAsync();
+                Subscription gov = subscriptions.Single(s => s.BlockCode == "government");
+                Subscription fed = subscriptions.Single(s => s.BlockCode == "federal_authorities");
+                Assert.True(gov.LastRefreshDate > since.AddDays(4));
+                Assert.Equal(federal.Count, fed.FreshDocumentsCount);
+                List<SubscriptionDocument> govDocs = await new SubscriptionDocumentsRepository().GetItemsAsync(gov.Id);
+                Assert.Equal(government.OrderBy(n => n), govDocs.Select(d => d.EoNumber).OrderBy(n => n));
+
+                // The five-minute check runs again and stores nothing twice.
+                await new SubscriptionDocumentsRepository().DeleteItemAsync(govDocs[0].Id);
+                await phone.AdvanceTime(TimeSpan.FromMinutes(5));
+                List<SubscriptionDocument> again = null;
+                for (int i = 0; i < 100 && again?.Count != govDocs.Count; i++)
+                {
+                    await Task.Delay(100);
+                    again = await new SubscriptionDocumentsRepository().GetItemsAsync(gov.Id);
+                }
+                Assert.Equal(govDocs.Select(d => d.EoNumber).OrderBy(n => n), again.Select(d => d.EoNumber).OrderBy(n => n));
+                Assert.Empty(phone.SubscribedTopics);
+                Assert.Empty(phone.Crashes);
             }
-            Assert.Equal(govDocs.Select(d => d.EoNumber).OrderBy(n => n), again.Select(d => d.EoNumber).OrderBy(n => n));
-            Assert.Empty(phone.SubscribedTopics);
-            Assert.Empty(phone.Crashes);
+            finally
+            {
+                HttpClient.DefaultProxy = online;
+            }
         }
 
         [Fact]

@@ -94,8 +94,8 @@ namespace Architect.MobileApp.Views
             };
 
             var jsonSearch = Uri.EscapeDataString(JsonConvert.SerializeObject(search));
-            // If Name is null, ToUpperInvariant throws before the null fallback is applied.
-            var blockName = Uri.EscapeDataString(param.Name.ToUpperInvariant() ?? "");
+            // A null Name gives an empty title.
+            var blockName = Uri.EscapeDataString(param.Name?.ToUpperInvariant() ?? "");
 
             // searchperiod is always 0 from this page.
             await Shell.Current.GoToAsync($"block?search={jsonSearch}&pagetitle={blockName}&searchperiod={0}");

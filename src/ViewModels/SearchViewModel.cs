@@ -141,9 +141,8 @@ namespace Architect.MobileApp.ViewModels
         }
 
         /// <summary>
-        /// Clears all three date ranges. Errors from Reset are swallowed. The finally block also
-        /// clears IsBusy, which ends the busy state even when called from inside
-        /// ExecuteInitCommand.
+        /// Clears all three date ranges. Errors from Reset are swallowed. The busy state is left
+        /// to the caller, so ExecuteInitCommand stays guarded until its lists are loaded.
         /// </summary>
         void ResetDates()
         {
@@ -155,10 +154,6 @@ namespace Architect.MobileApp.ViewModels
             }
             catch (Exception)
             {
-            }
-            finally
-            {
-                IsBusy = false;
             }
         }
 

@@ -109,7 +109,7 @@ namespace Architect.MobileApp.ViewModels
                     SetNewSubscribeIconSource(IconsHelper.NoneNotificationIcon);
                 }
             }
-            catch (Exception) { }
+            catch (Exception ex) { LogService.LogError(ex); }
         }
 
         /// <summary>
@@ -126,7 +126,7 @@ namespace Architect.MobileApp.ViewModels
                 {
                     var subscriptions = await _subscriptionRepository.GetItemsAsync();
                     // Single throws unless exactly one subscription matches block and category;
-                    // the exception is swallowed and the toggle state stays as it was.
+                    // the exception is logged and the toggle state stays as it was.
                     var subscription = subscriptions.Single(sb => sb.BlockCode == SearchObject.Block &&
                                                             sb.CategoryCode == SearchObject.Category);
                     await SubscriptionService.DeleteSubscription(subscription, _subscriptionRepository);
@@ -146,9 +146,9 @@ namespace Architect.MobileApp.ViewModels
                     MessagingCenter.Send(Application.Current, "AddSubscription", subscription);
                 }
             }
-            catch (Exception) { }
-            // This is not in a finally block, but the empty catch means the line is still reached
-            // after any exception.
+            catch (Exception ex) { LogService.LogError(ex); }
+            // This is not in a finally block, but the catch means the line is still reached after
+            // any exception.
             IsBusy = false;
         }
         #endregion

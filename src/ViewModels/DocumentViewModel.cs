@@ -445,7 +445,7 @@ namespace Architect.MobileApp.ViewModels
         /// <summary>
         /// On a favourite, asks how to remove it instead of removing at once. Otherwise creates the
         /// favourite, links it to the main collection and offers personal collections. Errors are
-        /// swallowed, and IsBusy is always reset afterwards.
+        /// logged, and IsBusy is always reset afterwards.
         /// </summary>
         private async Task ExecuteFavoriteCommand()
         {
@@ -504,8 +504,9 @@ namespace Architect.MobileApp.ViewModels
                     MessagingCenter.Send(this, "Favorite");
                 }
             }
-            catch (System.Exception)
+            catch (System.Exception ex)
             {
+                LogService.LogError(ex);
             }
 
             IsBusy = false;

@@ -298,15 +298,16 @@ namespace Architect.MobileApp.ViewModels
             try
             {
                 // The list entry is removed and others are notified only after deletion succeeds;
-                // a failure is swallowed and the list is unchanged.
+                // a failure is logged and the list is unchanged.
                 await SubscriptionService.DeleteSubscription(subscription, _subscriptionRepository);
                 Subscriptions.Remove(subscription);
                 // MainViewModel reacts to this by reloading its badge count and, when push is
                 // enabled, unsubscribing from the push topic.
                 MessagingCenter.Send(Xamarin.Forms.Application.Current, "DeleteSubscription", subscription);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogService.LogError(ex);
             }
             finally
             {

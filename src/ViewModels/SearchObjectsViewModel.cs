@@ -61,12 +61,13 @@ namespace Architect.MobileApp.ViewModels
                 try
                 {
                     // The row leaves the list only after the repository delete succeeds; errors
-                    // are swallowed and the row stays.
+                    // are logged and the row stays.
                     await _searchObjectRepository.DeleteItemAsync(searchObject.Id);
                     SearchObjects.Remove(searchObject);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    LogService.LogError(ex);
                 }
                 finally
                 {
@@ -92,8 +93,9 @@ namespace Architect.MobileApp.ViewModels
                     await LoadSearchObjects();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogService.LogError(ex);
             }
             finally
             {

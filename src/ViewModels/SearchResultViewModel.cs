@@ -175,9 +175,9 @@ namespace Architect.MobileApp.ViewModels
                 }
                 IsShowCompilationsControl = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                //ignore errors
+                LogService.LogError(ex);
             }
             finally
             {

@@ -131,8 +131,9 @@ namespace Architect.MobileApp.ViewModels
                     IsRefreshing = true;
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogService.LogError(ex);
             }
         }
 
@@ -229,8 +230,8 @@ namespace Architect.MobileApp.ViewModels
                 if (IsSubscribedBlock)
                 {
                     IList<Subscription> subscriptions = await _subscriptionRepository.GetItemsAsync();
-                    // Single throws if zero or several subscriptions match the code. The empty
-                    // catch below then swallows the error and the UI state stays unchanged.
+                    // Single throws if zero or several subscriptions match the code. The catch
+                    // below then logs the error and the UI state stays unchanged.
                     Subscription subscription = subscriptions.Single(sb => sb.BlockCode == ParentBlock.Code);
                     await SubscriptionService.DeleteSubscription(subscription, _subscriptionRepository);
                     IsSubscribedBlock = false;
@@ -254,8 +255,9 @@ namespace Architect.MobileApp.ViewModels
                     MessagingCenter.Send(Xamarin.Forms.Application.Current, "AddSubscription", subscription);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                LogService.LogError(ex);
             }
 
             IsBusy = false;

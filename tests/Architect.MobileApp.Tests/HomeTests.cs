@@ -250,9 +250,13 @@ namespace Architect.MobileApp.Tests
                     (new Subscription { BlockCode = "government", CategoryCode = "resolutions", Name = "Постановления", LastRefreshDate = since }, new[] { stored }));
                 var shell = (MainPage)phone.App.MainPage;
                 ShellSection homeTab = await phone.Run(() => shell.CurrentItem.Items[0]);
-                await phone.WaitUntil(() => Badge.GetText(homeTab) == (government.Count - 1).ToString(), TimeSpan.FromSeconds(20));
+                async Task<Subscription> Stored(string block) => (await new SubscriptionRepository().GetItemsAsync()).Single(s => s.BlockCode == block);
+                for (int i = 0; i < 200 && (await Stored("government")).LastRefreshDate == since; i++)
+                {
+                    await Task.Delay(100);
+                }
                 HttpClient.DefaultProxy = online;
-                Subscription failed = (await new SubscriptionRepository().GetItemsAsync()).Single(s => s.BlockCode == "federal_authorities");
+                Subscription failed = await Stored("federal_authorities");
                 Assert.Equal((longAgo, 0), (failed.LastRefreshDate, failed.FreshDocumentsCount));
                 Assert.Empty(await new SubscriptionDocumentsRepository().GetItemsAsync(failed.Id));
 

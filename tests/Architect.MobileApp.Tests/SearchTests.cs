@@ -460,9 +460,7 @@ namespace Architect.MobileApp.Tests
         /// </summary>
         private static IWebProxy Offline()
         {
-            IWebProxy proxy = HttpClient.DefaultProxy;
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9");
-            return proxy;
+            return AppFixture.FailRequests(uri => true);
         }
     }
 }

@@ -264,9 +264,8 @@ namespace Architect.MobileApp.Tests
                 string expected = (government.Count - 1 + federal.Count).ToString();
                 await phone.WaitUntil(() => Badge.GetText(homeTab) == expected, TimeSpan.FromSeconds(20));
 
-                IList<Subscription> subscriptions = await new SubscriptionRepository().GetItemsAsync();
-                Subscription gov = subscriptions.Single(s => s.BlockCode == "government");
-                Subscription fed = subscriptions.Single(s => s.BlockCode == "federal_authorities");
+                Subscription gov = await Stored("government");
+                Subscription fed = await Stored("federal_authorities");
                 Assert.True(gov.LastRefreshDate > since.AddDays(4));
                 Assert.Equal(federal.Count, fed.FreshDocumentsCount);
                 List<SubscriptionDocument> govDocs = await new SubscriptionDocumentsRepository().GetItemsAsync(gov.Id);

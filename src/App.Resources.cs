@@ -353,7 +353,7 @@ namespace Architect.MobileApp
             };
             Current.Resources.Add("ToolBarIcon", toolBarIconStyle);
 
-            var style = new Style(typeof(Button))
+            var btnStyle = new Style(typeof(Button))
             {
                 Setters =
                 {
@@ -364,9 +364,9 @@ namespace Architect.MobileApp
                     new Setter { Property = Button.HeightRequestProperty, Value = 30 }
                 }
             };
-            Current.Resources.Add("BtnStyle", style);
+            Current.Resources.Add("BtnStyle", btnStyle);
 
-            var styleBtn = new Style(typeof(Button))
+            var searchPageBtnStyle = new Style(typeof(Button))
             {
                 Setters =
                 {
@@ -377,20 +377,20 @@ namespace Architect.MobileApp
                     new Setter { Property = Button.HeightRequestProperty, Value = 30 }
                 }
             };
-            Current.Resources.Add("SeacrhPageBtnStyle", styleBtn);
+            Current.Resources.Add("SeacrhPageBtnStyle", searchPageBtnStyle);
 
-            var stylesBtn = new Style(typeof(Button))
+            var disabledBtnStyle = new Style(typeof(Button))
             {
                 Setters =
                 {
-                    new Setter { Property = Button.BackgroundColorProperty, Value = Xamarin.Forms.Color.FromHex("#698AAD") },
+                    new Setter { Property = Button.BackgroundColorProperty, Value = Color.FromHex("#698AAD") },
                     new Setter { Property = Button.FontSizeProperty, Value = 12 },
                     new Setter { Property = Button.PaddingProperty, Value = new Thickness(2) },
                     new Setter { Property = Button.TextColorProperty, Value = Color.DarkGray },
                     new Setter { Property = Button.HeightRequestProperty, Value = 30 }
                 }
             };
-            Current.Resources.Add("DisabledBtnStyle", stylesBtn);
+            Current.Resources.Add("DisabledBtnStyle", disabledBtnStyle);
 
             var styleBtnWhite = new Style(typeof(Button))
             {

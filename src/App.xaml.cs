@@ -34,8 +34,8 @@ namespace Architect.MobileApp
             SQLiteOpenFlags.SharedCache;
 
         /// <summary>
-        /// The database file lives in the app's local data folder and is rebuilt from it on each
-        /// access.
+        /// The database file lives in the app's local data folder; the path is worked out anew on
+        /// each access.
         /// </summary>
         public static string DatabasePath =>
             Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), DatabaseFilename);

@@ -19,8 +19,8 @@ namespace Architect.MobileApp.Views
 		{
 			set
 			{
-				var temp = Uri.UnescapeDataString(value);
-				_viewModel.ParentBlock = JsonConvert.DeserializeObject<Block>(temp);
+				var blockJson = Uri.UnescapeDataString(value);
+				_viewModel.ParentBlock = JsonConvert.DeserializeObject<Block>(blockJson);
 			}
 		}
 		public string PageTitle

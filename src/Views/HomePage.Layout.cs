@@ -2,15 +2,14 @@ using Architect.MobileApp.Services.Converters;
 using Architect.MobileApp.ViewModels;
 using Telerik.XamarinForms.Primitives;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
     public partial class HomePage : ContentPage
     {
         /// <summary>
-        /// Set to this page in InitializeComponent, so bindings that refer to HomePageView resolve
-        /// against the page itself.
+        /// Set to this page in InitializeComponent, which also registers the page under this name,
+        /// so bindings that refer to HomePageView resolve against the page itself.
         /// </summary>
         private HomePage HomePageView;
         private RadTabView TabView;
@@ -32,7 +31,7 @@ namespace Architect.MobileApp.Views
 
             Resources = new ResourceDictionary();
             Resources.Add("IntToBoolConverter", new IntToBoolConverter());
-            Resources.Add("InverseBoolConverter", ((IMarkupExtension)new InverseBoolConverter()).ProvideValue(null));
+            Resources.Add("InverseBoolConverter", new InverseBoolConverter());
             Resources.Add("PeriodHeaderControlTemplate", new ControlTemplate(LoadDataTemplate));
             Resources.Add("SubscriptioHeaderControlTemplate", new ControlTemplate(LoadHeaderItemTemplate));
 

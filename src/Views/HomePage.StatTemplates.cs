@@ -1,13 +1,11 @@
 using Architect.MobileApp.Services.Converters;
 using Architect.MobileApp.ViewModels;
 using Architect.MobileApp.Views.Shared;
-using System.Diagnostics.CodeAnalysis;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace Architect.MobileApp.Views
 {
-	[SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "Pending")]
 	public partial class HomePage : ContentPage
 	{
 		private DataTemplate CreateWeekStatTemplate()

@@ -65,9 +65,9 @@ namespace Architect.MobileApp.Views
                 VerticalOptions = LayoutOptions.Center
             };
 
-            // The badge is hidden only when the bound count equals the empty string. A null,
-            // missing or zero count does not match this value, so the badge stays visible in those
-            // cases.
+            // The badge is hidden only when the bound count equals the empty string, which the view
+            // model sets when there is nothing new; any other value, null included, leaves it
+            // visible.
             var hideWhenEmpty = new DataTrigger(typeof(Frame))
             {
                 Binding = new Binding("BindingContext.FreshSubscriptionsCount", source: FindByName("HomePageView")),

@@ -36,30 +36,25 @@ namespace Architect.MobileApp.Views
 				// The Platforms entries are picked by fixed index, so the order of the On elements
 				// in these resources decides the glyph, color and size. A missing entry throws
 				// here.
-				string glyph = refreshIcon.Platforms[2].Value.ToString();
-				fontSource.Glyph = glyph;
+				fontSource.Glyph = refreshIcon.Platforms[2].Value.ToString();
 
 				ColorTypeConverter converter = new ColorTypeConverter();
-				string backgroundColor = toolbarIconColor.Platforms[1].Value.ToString();
-				fontSource.Color = (Color)converter.ConvertFromInvariantString(backgroundColor);
+				fontSource.Color = (Color)converter.ConvertFromInvariantString(toolbarIconColor.Platforms[1].Value.ToString());
 
-				string size = mainIconSize.Platforms[1].Value.ToString();
-				fontSource.Size = double.Parse(size);
+				fontSource.Size = double.Parse(mainIconSize.Platforms[1].Value.ToString());
 
-				var t = new ToolbarItem()
+				var toolbarItem = new ToolbarItem()
 				{
 					Priority = 0
 				};
 
-				MenuItem toolbarItem = t;
 				toolbarItem.Text = "Обновить";
 				toolbarItem.IconImageSource = fontSource;
-				t.Order = ToolbarItemOrder.Primary;
+				toolbarItem.Order = ToolbarItemOrder.Primary;
 
-				ToolbarItem tootlbarItemIOS = t;
-				tootlbarItemIOS.SetBinding(MenuItem.CommandProperty, "DirectRefrehCommand");
+				toolbarItem.SetBinding(MenuItem.CommandProperty, "DirectRefrehCommand");
 
-				ToolbarItems.Add(tootlbarItemIOS);
+				ToolbarItems.Add(toolbarItem);
 			}
 
 			// The binding context is set after the toolbar item is created, so its Command binding
@@ -97,8 +92,8 @@ namespace Architect.MobileApp.Views
             // A null Name gives an empty title.
             var blockName = Uri.EscapeDataString(param.Name?.ToUpperInvariant() ?? "");
 
-            // searchperiod is always 0 from this page.
-            await Shell.Current.GoToAsync($"block?search={jsonSearch}&pagetitle={blockName}&searchperiod={0}");
+            // A subscription always opens on the whole period.
+            await Shell.Current.GoToAsync($"block?search={jsonSearch}&pagetitle={blockName}&searchperiod={(int)PeriodType.All}");
 		}
 
 		private void SetSubscriptionTabSelection()

@@ -35,8 +35,8 @@ namespace Architect.MobileApp.Views
                         Order = ToolbarItemOrder.Primary
                     };
 
-                    subscriptionItem.SetBinding(MenuItem.CommandProperty, $"{nameof(_viewModel.SubscriptionCommand)}");
-                    subscriptionItem.SetBinding(MenuItem.TextProperty, $"{nameof(_viewModel.SubscriptionText)}");
+                    subscriptionItem.SetBinding(MenuItem.CommandProperty, nameof(_viewModel.SubscriptionCommand));
+                    subscriptionItem.SetBinding(MenuItem.TextProperty, nameof(_viewModel.SubscriptionText));
                     subscriptionItem.SetBinding(MenuItem.IconImageSourceProperty, "SubscriptionIconFontSource");
                     this.ToolbarItems.Add(subscriptionItem);
                     #endregion

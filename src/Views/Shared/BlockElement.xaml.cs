@@ -22,7 +22,7 @@ namespace Architect.MobileApp.Views.Shared
         {
             // Parameter is the tile's own binding context, sent by CommandParameter="{Binding .}"
             // in the XAML; any context that isn't a Block ends the tap without navigating.
-            var element = (e as Xamarin.Forms.TappedEventArgs).Parameter as Block;
+            var element = (e as TappedEventArgs).Parameter as Block;
             if (element == null) return;
 
             if (element.IsAgenciesOfStateAuthorities)

@@ -40,18 +40,18 @@ namespace Architect.MobileApp.Views.Shared
                 return;
             }
 
-            string ptitle = EscapeDataString(block.Block.Name?.ToUpperInvariant());
+            string pageTitle = EscapeDataString(block.Block.Name?.ToUpperInvariant());
 
-            var nvc = new SearchObject()
+            var search = new SearchObject()
             {
                 Block = block.Block.Code
             };
 
-            string searchstr = EscapeDataString(JsonConvert.SerializeObject(nvc));
+            string jsonSearch = EscapeDataString(JsonConvert.SerializeObject(search));
 
             // Both strings are escaped so JSON quotes and braces, or an & in the name, cannot
             // break the query. PeriodType is an int and needs no escaping.
-            await Shell.Current.GoToAsync($"block?search={searchstr}&pagetitle={ptitle}&searchperiod={PeriodType}");
+            await Shell.Current.GoToAsync($"block?search={jsonSearch}&pagetitle={pageTitle}&searchperiod={PeriodType}");
         }
 
         /// <summary>

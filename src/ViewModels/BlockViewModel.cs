@@ -24,8 +24,8 @@ namespace Architect.MobileApp.ViewModels
         private FontImageSource subscriptionIconFontSource = new FontImageSource();
         private string subscriptionText = string.Empty;
         private bool isSubscribedBlock;
-        private Architect.MobileApp.Services.Repositories.SubscriptionRepository _subscriptionRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.SubscriptionRepository>();
-        private Architect.MobileApp.Services.Repositories.SubscriptionDocumentsRepository _subscriptionDocumentsRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.SubscriptionDocumentsRepository>();
+        private SubscriptionRepository _subscriptionRepository => DependencyService.Get<SubscriptionRepository>();
+        private SubscriptionDocumentsRepository _subscriptionDocumentsRepository => DependencyService.Get<SubscriptionDocumentsRepository>();
 
         private int searchTypeIndex;
         private SearchType selectedSearchType;
@@ -192,9 +192,9 @@ namespace Architect.MobileApp.ViewModels
             var DateNow = DateTime.Now;
             // These ranges are worked out the same way as the labels in FillSearchTypes, so each
             // label names the period that is queried.
-            switch (SearchTypeIndex)
+            switch ((PeriodType)SearchTypeIndex)
             {
-                case 1: //#Сегодня
+                case PeriodType.Day: //#Сегодня
                     {
                         // Both bounds are set to the current time including its clock part, so
                         // this case and the others depend on how the API handles times.
@@ -202,13 +202,13 @@ namespace Architect.MobileApp.ViewModels
                         SearchObject.PublishDateTo = DateNow;
                         break;
                     }
-                case 2: //#НаНеделе
+                case PeriodType.Week: //#НаНеделе
                     {
                         SearchObject.PublishDateFrom = DateNow.AddDays(-(DateNow.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)DateNow.DayOfWeek) + 1);
                         SearchObject.PublishDateTo = DateNow.AddDays(7 - (DateNow.DayOfWeek == DayOfWeek.Sunday ? 7 : (int)DateNow.DayOfWeek));
                         break;
                     }
-                case 3: //#НаМесяце
+                case PeriodType.Month: //#НаМесяце
                     {
                         SearchObject.PublishDateFrom = DateNow.AddDays(-DateNow.Day + 1);
                         SearchObject.PublishDateTo = DateNow.AddDays(DateTime.DaysInMonth(DateNow.Year, DateNow.Month) - DateNow.Day);
@@ -233,17 +233,17 @@ namespace Architect.MobileApp.ViewModels
                 if (PageNumber == 1) Documents.Clear();
                 if (documents.Any())
                 {
-                    Subscription subscriptions = null;
+                    Subscription subscription = null;
                     if (IsSubscribedBlock)
                     {
                         // Not-viewed documents are looked up only for a subscribed page, so
                         // new-document marks appear only there.
-                        subscriptions = await _subscriptionRepository.GetItemAsync(SearchObject.Block, SearchObject.Category);
+                        subscription = await _subscriptionRepository.GetItemAsync(SearchObject.Block, SearchObject.Category);
                     }
                     var freshDocuments = new List<SubscriptionDocument>();
-                    if (subscriptions != null)
+                    if (subscription != null)
                     {
-                        freshDocuments = await _subscriptionDocumentsRepository.GetNotViewedItemsAsync(subscriptions.Id);
+                        freshDocuments = await _subscriptionDocumentsRepository.GetNotViewedItemsAsync(subscription.Id);
                     }
                     foreach (var doc in documents)
                     {

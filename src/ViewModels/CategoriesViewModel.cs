@@ -16,8 +16,8 @@ namespace Architect.MobileApp.ViewModels
     /// </summary>
     public class CategoriesViewModel : BaseViewModel
     {
-        private Architect.MobileApp.Services.ApiConnectors.CategoriesApiConnector _categoriesApiConnector => DependencyService.Get<Architect.MobileApp.Services.ApiConnectors.CategoriesApiConnector>();
-        private Architect.MobileApp.Services.Repositories.SubscriptionRepository _subscriptionRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.SubscriptionRepository>();
+        private CategoriesApiConnector _categoriesApiConnector => DependencyService.Get<CategoriesApiConnector>();
+        private SubscriptionRepository _subscriptionRepository => DependencyService.Get<SubscriptionRepository>();
 
         #region Fields
 

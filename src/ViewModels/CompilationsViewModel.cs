@@ -14,9 +14,9 @@ namespace Architect.MobileApp.ViewModels
     {
         #region FIELDS
 
-        private Architect.MobileApp.Services.Repositories.CompilationRepository _compilationRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.CompilationRepository>();
-        private Architect.MobileApp.Services.Repositories.FavoriteCompilationRepository _favoriteCompilationRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.FavoriteCompilationRepository>();
-        private Architect.MobileApp.Services.Repositories.FavoriteRepository _favoriteRepository => DependencyService.Get<Architect.MobileApp.Services.Repositories.FavoriteRepository>();
+        private CompilationRepository _compilationRepository => DependencyService.Get<CompilationRepository>();
+        private FavoriteCompilationRepository _favoriteCompilationRepository => DependencyService.Get<FavoriteCompilationRepository>();
+        private FavoriteRepository _favoriteRepository => DependencyService.Get<FavoriteRepository>();
 
         private bool isShowNewCompilationControl;
         private bool isShowRemoveCompilationControl;

@@ -235,7 +235,7 @@ namespace Architect.MobileApp.ViewModels
             {
                 IsRefreshing = true;
             }
-            catch (System.Exception)
+            catch (Exception)
             {
             }
         }
@@ -247,14 +247,14 @@ namespace Architect.MobileApp.ViewModels
 
         private async Task ExecuteShowDescriptionCommand()
         {
-            await Shell.Current.GoToAsync($"documenttext?number={System.Uri.EscapeDataString(Document.EoNumber)}");
+            await Shell.Current.GoToAsync($"documenttext?number={Uri.EscapeDataString(Document.EoNumber)}");
         }
 
         private async Task ExecuteImageTapCommand(string imagePath)
         {
             // Full-screen image view is skipped on UWP; taps there do nothing.
             if (Device.RuntimePlatform != "UWP")
-                await Shell.Current.GoToAsync($"fullimage?image={System.Uri.EscapeDataString(imagePath)}");
+                await Shell.Current.GoToAsync($"fullimage?image={Uri.EscapeDataString(imagePath)}");
         }
 
         private async Task ExecuteShareCommand()
@@ -276,7 +276,7 @@ namespace Architect.MobileApp.ViewModels
                     Title = "Поделиться ссылкой"
                 });
             }
-            catch (System.Exception)
+            catch (Exception)
             {
             }
 
@@ -328,7 +328,7 @@ namespace Architect.MobileApp.ViewModels
                 ImagesPageNumber = 1;
                 LoadImages();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 LogService.LogError(ex);
             }
@@ -349,7 +349,7 @@ namespace Architect.MobileApp.ViewModels
                 ImagesPageNumber++;
                 LoadImages();
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 LogService.LogError(ex);
             }
@@ -504,7 +504,7 @@ namespace Architect.MobileApp.ViewModels
                     MessagingCenter.Send(this, "Favorite");
                 }
             }
-            catch (System.Exception ex)
+            catch (Exception ex)
             {
                 LogService.LogError(ex);
             }

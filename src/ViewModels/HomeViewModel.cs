@@ -65,7 +65,7 @@ namespace Architect.MobileApp.ViewModels
             DailyBlocks = new ObservableRangeCollection<ExtensionBlock>();
             WeeklyBlocks = new ObservableRangeCollection<ExtensionBlock>();
             MonthlyBlocks = new ObservableRangeCollection<ExtensionBlock>();
-            Subscriptions = new ObservableRangeCollection<Architect.MobileApp.Models.Subscription>();
+            Subscriptions = new ObservableRangeCollection<Subscription>();
 
             InitCommand = new Command(() => ExecuteInitCommand());
             DirectRefrehCommand = new Command(() => ExecuteDirectRefrehCommand());
@@ -240,7 +240,7 @@ namespace Architect.MobileApp.ViewModels
             var blockStat = blockStatistics.SingleOrDefault(blkStat => blkStat.Block == block.Code);
             int docsCount = blockStat == null ? 0 : blockStat.DocumentsCount;
 
-            var block2 = new ExtensionBlock()
+            var extensionBlock = new ExtensionBlock()
             {
                 Block = block,
                 DocumentsCount = docsCount
@@ -249,11 +249,11 @@ namespace Architect.MobileApp.ViewModels
             // Recursion stops at blocks whose Items is empty.
             if (block.Items.Any())
             {
-                block2.Items = block.Items.Select(itm => CreateBLock(itm, blockStatistics)).ToList();
-                block2.DocumentsCount = block2.Items.Sum(blk => blk.DocumentsCount);
+                extensionBlock.Items = block.Items.Select(itm => CreateBLock(itm, blockStatistics)).ToList();
+                extensionBlock.DocumentsCount = extensionBlock.Items.Sum(blk => blk.DocumentsCount);
             }
 
-            return block2;
+            return extensionBlock;
         }
 
         #region Subscription
@@ -303,7 +303,7 @@ namespace Architect.MobileApp.ViewModels
                 Subscriptions.Remove(subscription);
                 // MainViewModel reacts to this by reloading its badge count and, when push is
                 // enabled, unsubscribing from the push topic.
-                MessagingCenter.Send(Xamarin.Forms.Application.Current, "DeleteSubscription", subscription);
+                MessagingCenter.Send(Application.Current, "DeleteSubscription", subscription);
             }
             catch (Exception ex)
             {

@@ -31,7 +31,7 @@ namespace Architect.MobileApp.ViewModels
             LoadSubscriptionsCommand = new Command(async () => await ExecuteLoadSubscriptionsCommand());
             UpdateSubscriptionsCommand = new Command(async () => await ExecuteUpdateSubscriptionsCommand());
 
-            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "NotificationChannelError", async (sender) =>
+            MessagingCenter.Subscribe<Application>(this, "NotificationChannelError", async (sender) =>
             {
                 await DialogService.ShowDialog(
                        "Ошибка",
@@ -41,9 +41,9 @@ namespace Architect.MobileApp.ViewModels
 
             // Push topic registration happens only when the user keeps push notifications on; the
             // preference defaults to true.
-            MessagingCenter.Subscribe<Xamarin.Forms.Application, Architect.MobileApp.Models.Subscription>(this, "AddSubscription", async (sender, subscription) =>
+            MessagingCenter.Subscribe<Application, Architect.MobileApp.Models.Subscription>(this, "AddSubscription", async (sender, subscription) =>
             {
-                MessagingCenter.Send(Xamarin.Forms.Application.Current, "RefreshSubscriptionsCount");
+                MessagingCenter.Send(Application.Current, "RefreshSubscriptionsCount");
                 
                 if (Preferences.Get("IsNeedSubscriptionsNotification", true))
                 {
@@ -53,11 +53,11 @@ namespace Architect.MobileApp.ViewModels
 
             // Each of these messages reloads the badge; while IsBusy is set a second request is
             // dropped, not queued.
-            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "RefreshSubscriptionsCount", (sender) => LoadSubscriptionsCommand.Execute(null));
+            MessagingCenter.Subscribe<Application>(this, "RefreshSubscriptionsCount", (sender) => LoadSubscriptionsCommand.Execute(null));
 
-            MessagingCenter.Subscribe<Xamarin.Forms.Application, Architect.MobileApp.Models.Subscription>(this, "DeleteSubscription", async (sender, subscription) =>
+            MessagingCenter.Subscribe<Application, Architect.MobileApp.Models.Subscription>(this, "DeleteSubscription", async (sender, subscription) =>
             {
-                MessagingCenter.Send(Xamarin.Forms.Application.Current, "RefreshSubscriptionsCount");
+                MessagingCenter.Send(Application.Current, "RefreshSubscriptionsCount");
 
                 if (Preferences.Get("IsNeedSubscriptionsNotification", true))
                 {
@@ -70,12 +70,12 @@ namespace Architect.MobileApp.ViewModels
             // Update checks run once at start and then every five minutes, but only when push is
             // turned off, since then periodic checks replace push.
             new Thread(OnPageShow).Start();
-            Xamarin.Forms.Device.StartTimer(TimeSpan.FromMinutes(5), OnTimerTick);
+            Device.StartTimer(TimeSpan.FromMinutes(5), OnTimerTick);
         }
 
         private async Task ExecuteUpdateSubscriptionsCommand()
         {
-            var subscriptions = await _subscriptionRepository.GetItemsAsync(); ;
+            var subscriptions = await _subscriptionRepository.GetItemsAsync();
 
             foreach (var subscription in subscriptions)
             {

@@ -289,8 +289,7 @@ namespace Architect.MobileApp.ViewModels
                     {
                         // Each found document is checked against the local favourites one by one,
                         // so a page of N documents costs N repository lookups.
-                        var favoriteioExist = await FavoriteRepository.GetItemAsync(document.EoNumber) != null;
-                        document.IsFavorite = favoriteioExist;
+                        document.IsFavorite = await FavoriteRepository.GetItemAsync(document.EoNumber) != null;
                     }
                     // On UWP the page is added in reverse order.
                     if (Device.RuntimePlatform == "UWP")

@@ -238,7 +238,7 @@ namespace Architect.MobileApp.ViewModels
                     SubscriptionText = "Подписаться";
                     SetNewSubscribeIconSource(IconsHelper.NoneNotificationIcon);
                     // The Delete/Add messages let other screens update their subscription lists.
-                    MessagingCenter.Send(Xamarin.Forms.Application.Current, "DeleteSubscription", subscription);
+                    MessagingCenter.Send(Application.Current, "DeleteSubscription", subscription);
                 }
                 else
                 {
@@ -252,7 +252,7 @@ namespace Architect.MobileApp.ViewModels
                     IsSubscribedBlock = true;
                     SubscriptionText = "Отписаться";
                     SetNewSubscribeIconSource(IconsHelper.NotificationIcon);
-                    MessagingCenter.Send(Xamarin.Forms.Application.Current, "AddSubscription", subscription);
+                    MessagingCenter.Send(Application.Current, "AddSubscription", subscription);
                 }
             }
             catch (Exception ex)

@@ -244,9 +244,7 @@ namespace Architect.MobileApp.Models
             stringList.Add($"PageSize={PageSize}");
 
             // Joins with "&" only. The caller adds the leading "?".
-            string result = stringList.Aggregate((a, b) => a + "&" + b);
-
-            return result;
+            return stringList.Aggregate((a, b) => a + "&" + b);
         }
     }
 }

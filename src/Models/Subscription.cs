@@ -46,11 +46,11 @@ namespace Architect.MobileApp.Models
         /// </summary>
         public DateTime CreationDate { get; set; }
 
+        public string EoNumber { get; set; }
+
         /// <summary>
         /// SubscriptionId holds the Id of a Subscription row.
         /// </summary>
-        public string EoNumber { get; set; }
-
         public int SubscriptionId { get; set; }
 
         /// <summary>

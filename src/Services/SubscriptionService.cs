@@ -148,7 +148,7 @@ namespace Architect.MobileApp.Services
             {
                 searchObj.Index = page;
 
-                IEnumerable<Document> documents = new List<Document>();
+                IEnumerable<Document> documents;
                 try
                 {
                     documents = await documentApiConnector.GetDocumentsAsync(searchObj);

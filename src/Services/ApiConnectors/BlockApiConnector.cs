@@ -56,8 +56,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                     {
                         // The image is requested by its ImageId, and the string is stored as the
                         // response returns it.
-                        string previewImage = await client.GetStringAsync($"File/Index/{blk.ImageId}");
-                        blk.Image = previewImage;
+                        blk.Image = await client.GetStringAsync($"File/Index/{blk.ImageId}");
                     }
                     if (blk.IsHasChildren)
                     {

@@ -35,8 +35,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 {
                     client.BaseAddress = new Uri(baseUrl);
                     client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
-                    IList<BlocksStatistics> data = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/daily"));
-                    _dailyStatistics = data;
+                    _dailyStatistics = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/daily"));
                 }
                 LogService.LogDebug($"BlocksStatisticsApi. Получено {_dailyStatistics.Count} дневных сущностей");
             }
@@ -62,8 +61,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 {
                     client.BaseAddress = new Uri(baseUrl);
                     client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
-                    IList<BlocksStatistics> data = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/weekly"));
-                    _weeklyStatistics = data;
+                    _weeklyStatistics = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/weekly"));
                 }
                 LogService.LogDebug($"BlocksStatisticsApi. Получено {_weeklyStatistics.Count} недельных сущностей");
             }
@@ -89,8 +87,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 {
                     client.BaseAddress = new Uri(baseUrl);
                     client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
-                    IList<BlocksStatistics> data = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/monthly"));
-                    _monthlyStatistics = data;
+                    _monthlyStatistics = JsonConvert.DeserializeObject<IList<BlocksStatistics>>(await client.GetStringAsync("api/blockstatistics/monthly"));
                 }
                 LogService.LogDebug($"BlocksStatisticsApi. Получено {_monthlyStatistics.Count} месячных сущностей");
             }

@@ -27,7 +27,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     // The number goes into the query as it is, so the caller passes the bare EO
                     // number.
@@ -57,7 +57,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     string uri = $"api/documenttext/?eoNumber={eoNumber}";
                     bool isExist = false;
@@ -89,16 +89,16 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     // This path differs from the existence check above ("api/documenttext/"): one
                     // returns a bool, the other the text body.
                     string uri = $"api/document/text?eoNumber={eoNumber}";
                     var response = await client.GetStringAsync(uri);
-                    NtcText document = JsonConvert.DeserializeObject<NtcText>(response);
+                    NtcText documentText = JsonConvert.DeserializeObject<NtcText>(response);
 
                     LogService.LogDebug($"DocumentApi. Получен текст документа {eoNumber}");
-                    return document;
+                    return documentText;
                 }
             }
             return null;
@@ -119,9 +119,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
             List<string> imageUrls = new List<string>();
             for (int i = firstImageNumber; i <= lastImageNumber; i++)
             {
-                string formattedImageGettingUri = string.Format("{0}/GetImage?documentId={1}&pageNumber={2}", "http://docs-test.example", id, i);
-
-                imageUrls.Add(formattedImageGettingUri);
+                imageUrls.Add($"http://docs-test.example/GetImage?documentId={id}&pageNumber={i}");
             }
 
             LogService.LogDebug($"DocumentApi. Получено {imageUrls.Count} изображений для документа");
@@ -142,7 +140,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     string requestString = searchObj.GetRequestString();
                     var response = await client.GetStringAsync($"api/documents/?{requestString}");
@@ -169,7 +167,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     string requestString = searchObj.GetRequestString();
                     var response = await client.GetStringAsync($"api/documents/?{requestString}");

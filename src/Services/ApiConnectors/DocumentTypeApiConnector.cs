@@ -30,10 +30,9 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
-                    var response = await client.GetStringAsync("api/documenttypes/");
-                    var json = response;
+                    var json = await client.GetStringAsync("api/documenttypes/");
                     // Deserialization runs on a pool thread, keeping JSON parsing off the calling
                     // thread.
                     _documentTypes = await Task.Run(() => JsonConvert.DeserializeObject<IList<DocumentType>>(json));
@@ -66,12 +65,11 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     string getParameters = authority != null ? $"?SignatoryAuthorityId={authority.Id}" : string.Empty;
-                    var response = await client.GetStringAsync($"api/documenttypes/{getParameters}");
+                    var json = await client.GetStringAsync($"api/documenttypes/{getParameters}");
 
-                    var json = response;
                     documentTypes = await Task.Run(() => JsonConvert.DeserializeObject<IList<DocumentType>>(json));
                 }
 

@@ -31,7 +31,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                 using (var client = new HttpClient())
                 {
                     client.BaseAddress = new Uri("http://docs-test.example/");
-                    client.Timeout = TimeSpan.FromSeconds(30);
+                    client.Timeout = TimeSpan.FromSeconds(timeOutSeconds);
 
                     IList<Block> blocks;
                     try 
@@ -58,8 +58,7 @@ namespace Architect.MobileApp.Services.ApiConnectors
                         {
                             try 
                             {
-                                var blockImage = await client.GetStringAsync(string.Format("File/Index/{0}", blk.ImageId));
-                                blk.Image = blockImage;
+                                blk.Image = await client.GetStringAsync(string.Format("File/Index/{0}", blk.ImageId));
                             }
                             catch (Exception ex) 
                             {

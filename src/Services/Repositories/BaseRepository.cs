@@ -27,7 +27,7 @@ namespace Architect.MobileApp.Services.Repositories
         /// </summary>
         public async Task<T> GetItemAsync(int id)
         {
-            return await databaseService.DbAsyncConnection.Table<T>().FirstOrDefaultAsync(sb => sb.Id == id);
+            return await databaseService.DbAsyncConnection.Table<T>().FirstOrDefaultAsync(item => item.Id == id);
         }
         /// <summary>
         /// Deletes by primary key; a missing id deletes nothing.

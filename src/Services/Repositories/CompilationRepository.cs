@@ -12,7 +12,7 @@ namespace Architect.MobileApp.Services.Repositories
         /// </summary>
         public async Task<Compilation> GetMainItemAsync()
         {
-            return await databaseService.DbAsyncConnection.Table<Compilation>().FirstOrDefaultAsync(sb => sb.IsMain);
+            return await databaseService.DbAsyncConnection.Table<Compilation>().FirstOrDefaultAsync(com => com.IsMain);
         }
 
         /// <summary>

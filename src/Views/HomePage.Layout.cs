@@ -32,8 +32,8 @@ namespace Architect.MobileApp.Views
             Resources = new ResourceDictionary();
             Resources.Add("IntToBoolConverter", new IntToBoolConverter());
             Resources.Add("InverseBoolConverter", new InverseBoolConverter());
-            Resources.Add("PeriodHeaderControlTemplate", new ControlTemplate(LoadDataTemplate));
-            Resources.Add("SubscriptioHeaderControlTemplate", new ControlTemplate(LoadHeaderItemTemplate));
+            Resources.Add("PeriodHeaderControlTemplate", new ControlTemplate(LoadPeriodHeaderTemplate));
+            Resources.Add("SubscriptioHeaderControlTemplate", new ControlTemplate(LoadSubscriptionHeaderTemplate));
 
             Title = "ОФИЦИАЛЬНОЕ ОПУБЛИКОВАНИЕ ПРАВОВЫХ АКТОВ";
 

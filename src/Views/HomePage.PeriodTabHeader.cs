@@ -19,7 +19,7 @@ namespace Architect.MobileApp.Views
         /// Builds the tab header content: a grid with a 2-unit selection bar at the bottom and the
         /// caption centred above it.
         /// </summary>
-        object LoadDataTemplate()
+        object LoadPeriodHeaderTemplate()
         {
             var grid = new Grid();
             grid.SetAppThemeColor(VisualElement.BackgroundColorProperty,

@@ -7,7 +7,7 @@ namespace Architect.MobileApp.Views
 {
     public partial class HomePage : ContentPage
     {
-        private object LoadHeaderItemTemplate()
+        private object LoadSubscriptionHeaderTemplate()
         {
             var root = new Grid();
             // Each colour pair is given as light first, then dark, from the resource keys.
